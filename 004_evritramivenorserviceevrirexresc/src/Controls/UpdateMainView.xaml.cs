@@ -1,0 +1,31 @@
+using GoogleAnalytics;
+using evritra.mivenor.service.evrirex.rescue.common;
+using evritra.mivenor.service.evrirex.rescue.entity;
+using System.Windows;
+using System.Windows.Controls;
+
+namespace evritra.mivenor.service.evrirex.rescue.Controls
+{
+    /// <summary>
+    /// UpdateMainView.xaml 的交互逻辑
+    /// </summary>
+    public partial class UpdateMainView : UserControl
+    {
+        public UpdateMainView()
+        {
+            InitializeComponent();
+        }
+
+        private void btnGoUpdate_Click(object sender, RoutedEventArgs e)
+        {
+            // The member names Method and Parameter are read dynamically by the receiver, so a
+            // misspelling fails only at run time.
+            dynamic Parameter = new System.Dynamic.ExpandoObject();
+            Parameter.Method = "ChangeView";
+            Parameter.Parameter = "VibFlash";
+            // The analytics event is sent only after this call returns.
+            RescueFlashContext.SingleInstance.FrameCallback(string.Empty, Parameter);
+            ((SimpleTracker)Plugin.Tracker).Send(HitBuilder.CreateCustomEvent(Plugin.Category, "goUpdateBtnClick", "go update button click",0).Build());
+        }
+    }
+}

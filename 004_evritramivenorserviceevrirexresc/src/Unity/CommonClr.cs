@@ -1,0 +1,82 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Runtime.InteropServices;
+using System.Windows;
+
+namespace evritra.mivenor.service.evrirex.rescue.Unity
+{
+	public class CommonClr
+	{
+        [DllImport("User32.dll", EntryPoint = "GetWindowThreadProcessId", CharSet = CharSet.Auto)]
+        public static extern int GetWindowThreadProcessId(IntPtr hwnd, out int ID);
+
+        private static volatile CommonClr _instance = null;
+        private static readonly object lockHelper = new object();
+
+        private CommonClr() { }
+
+        /// <summary>
+        /// The outer check skips the lock once created; the inner check stops two threads that both
+        /// passed it from each creating an instance.
+        /// </summary>
+        public static CommonClr Instance()
+        {
+            if (_instance == null)
+            {
+                lock (lockHelper)
+                {
+                    if (_instance == null)
+                        _instance = new CommonClr();
+                }
+            }
+            return _instance;
+        }
+        public string FlashFileFullPath { get; set; }
+
+        public static bool KillTargetPrcoess(string strProcessName)
+        {
+            try
+            {
+                // Only the lowercased running name is compared, so strProcessName must be
+                // lowercase and without ".exe"; only the first match is killed.
+                Process process = Process.GetProcesses().ToList<Process>().Find(p => p.ProcessName.ToLower() == strProcessName);
+                if (process != null)
+                {
+                    process.Kill();
+                    return true;
+                }
+                return false;
+            }
+            catch
+            {
+                // Any failure, such as access being denied, returns false.
+                return false;
+            }
+        }
+
+        public static void HoldFile(bool IsHold, string strFilePath)
+        {
+            try
+            {
+                if (!File.Exists(strFilePath))
+                {
+                    return;
+                }
+                // With IsHold true this stream stays open, so others can still read the file but
+                // cannot write to it until it is closed.
+                FileStream fsHold = new FileStream(strFilePath, FileMode.Open);
+
+                if (!IsHold)
+                {
+                    fsHold.Close();
+                }
+            }
+            catch
+            {
+
+            }
+        }
+    }
+}

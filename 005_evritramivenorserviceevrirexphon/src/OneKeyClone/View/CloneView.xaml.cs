@@ -1,0 +1,74 @@
+using System;
+using System.Windows;
+using System.Windows.Controls;
+using System.Resources;
+
+using System.Windows.Media;
+using System.Windows.Media.Animation;
+
+using evritra.mivenor.service.evrirex.phoneManager.ViewModels;
+using evritra.mivenor.service.evrirex.phoneManager.common.Log;
+using evritra.mivenor.service.evrirex.phoneManager.OneKeyClone;
+
+namespace evritra.mivenor.service.evrirex.phoneManager.OneKeyClone.View
+{
+    /// <summary>
+    /// CloneView.xaml 的交互逻辑
+    /// </summary>
+    public partial class CloneView : UserControl
+    {
+        private Storyboard story = null;
+
+        public CloneView()
+        {
+            story = new Storyboard();
+            InitializeComponent();
+            
+        }
+
+        public void Animation()
+        {
+            DoubleAnimationUsingPath doublePathBarAnimation = new DoubleAnimationUsingPath();
+            doublePathBarAnimation.Source = PathAnimationSource.X;
+            doublePathBarAnimation.PathGeometry = (FindResource("StoryBordPathKey") as PathGeometry);
+            doublePathBarAnimation.Duration = new Duration(TimeSpan.FromSeconds(1.5));
+            doublePathBarAnimation.RepeatBehavior = RepeatBehavior.Forever;
+
+            Storyboard.SetTargetName(doublePathBarAnimation, "transform");
+            Storyboard.SetTargetProperty(doublePathBarAnimation, new PropertyPath(TranslateTransform.XProperty));
+
+            story.Children.Add(doublePathBarAnimation);
+
+            DoubleAnimationUsingPath doublePathBarAnimation2 = new DoubleAnimationUsingPath();
+            doublePathBarAnimation2.Source = PathAnimationSource.Y;
+            doublePathBarAnimation2.PathGeometry = (FindResource("StoryBordPathKey") as PathGeometry);
+            doublePathBarAnimation2.Duration = new Duration(TimeSpan.FromSeconds(1.5));
+            doublePathBarAnimation2.RepeatBehavior = RepeatBehavior.Forever;
+
+            Storyboard.SetTargetName(doublePathBarAnimation2, "transform");
+            Storyboard.SetTargetProperty(doublePathBarAnimation2, new PropertyPath(TranslateTransform.YProperty));
+
+            story.Children.Add(doublePathBarAnimation2);
+
+            DoubleAnimation aa = new DoubleAnimation();
+            aa.From = 0;
+            aa.To = 360;
+            aa.Duration = new Duration(TimeSpan.FromSeconds(0.5));
+            aa.RepeatBehavior = RepeatBehavior.Forever;
+            Storyboard.SetTargetName(aa, "rotate");
+            Storyboard.SetTargetProperty(aa, new PropertyPath(RotateTransform.AngleProperty));
+            story.Children.Add(aa);
+
+            image.Visibility = Visibility.Visible;
+            story.Begin(this, true);
+        }
+
+        public void StopAnimation()
+        {
+            // 注意：Begin是在当前WPF Window里开启Storyboard的一个方法，如果要精确停止每个动画，则要定义各个动画的Name的属性，调用Stop方法的时候指向该名字
+            story.Stop(this);
+            story.Children.Clear();
+            image.Visibility = Visibility.Collapsed;
+        }
+    }
+}

@@ -1,0 +1,21 @@
+using System.Windows;
+using System.Windows.Controls;
+
+using evritra.mivenor.service.evrirex.phoneManager.ViewModels;
+using evritra.mivenor.service.evrirex.phoneManager.common.Log;
+using evritra.mivenor.service.evrirex.phoneManager.OneKeyClone;
+using evritra.mivenor.service.evrirex.phoneManager.OneKeyClone.Common;
+
+namespace evritra.mivenor.service.evrirex.phoneManager.OneKeyClone.View
+{
+    /// <summary>
+    /// TargetDetailView.xaml 的交互逻辑
+    /// </summary>
+    public partial class TargetDetailView : UserControl
+    {
+        public TargetDetailView()
+        {
+            InitializeComponent();
+        }
+    }
+}

@@ -1,0 +1,71 @@
+using System.Collections.Generic;
+using System.Threading.Tasks;
+
+namespace evritra.mivenor.service.framework.smartdevice
+{
+    public class MessageHandlerHelper : IMessageHandlerList, IObserverList<IMessageHandler>
+    {
+        private static MessageHandlerHelper _instance = null;
+        private Dictionary<string, IMessageHandler> _observers;
+
+        public static MessageHandlerHelper Instance
+        {
+            get
+            {
+                if (_instance != null)
+                {
+                    return _instance;
+                }
+
+                return _instance = new MessageHandlerHelper();
+            }
+        }
+
+        private readonly object _lock;
+
+        public MessageHandlerHelper()
+        {
+            _observers = new Dictionary<string, IMessageHandler>();
+            _lock = new object();
+        }
+
+        public void Add(IMessageHandler observer)
+        {
+            lock (_lock)
+            {
+                if (!_observers.ContainsKey(observer.HandlerID))
+                {
+                    _observers.Add(observer.HandlerID, observer);
+                }
+
+                else
+                {
+                    _observers[observer.HandlerID] = observer;
+                }
+            }
+        }
+
+        public void Remove(IMessageHandler observer)
+        {
+            lock (_lock)
+            {
+                if (_observers.ContainsKey(observer.HandlerID))
+                {
+                    _observers.Remove(observer.HandlerID);
+                }
+            }
+        }
+
+        public void Notity(string tag, object content)
+        {
+            lock (_lock)
+            {
+                foreach (KeyValuePair<string, IMessageHandler> observerValuePar in _observers)
+                {
+                    var observer = observerValuePar;
+                    Task.Factory.StartNew(() => { observer.Value.Do(tag, content); });
+                }
+            }
+        }
+    }
+}
