@@ -1,0 +1,46 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Net;
+using System.Net.Sockets;
+using System.Threading;
+using Xunit;
+
+namespace Tests
+{
+    /// <summary>Starts the stand-ins of stubs/ that the tests talk to, once for all tests.</summary>
+    public class StubServers : IDisposable
+    {
+        public static readonly string StubsDir = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "..", "..", "..", "..", "stubs"));
+        private readonly Process webService;
+
+        public StubServers()
+        {
+            webService = Start("webservice.py", 18321);
+        }
+
+        public static Process Start(string script, int port)
+        {
+            var process = Process.Start(new ProcessStartInfo("python3", Path.Combine(StubsDir, script) + " " + port) { UseShellExecute = false });
+            for (int i = 0; i < 100; i++)
+            {
+                try { new TcpClient("127.0.0.1", port).Close(); return process; }
+                catch (SocketException) { Thread.Sleep(100); }
+            }
+            throw new InvalidOperationException(script + " did not start");
+        }
+
+        public static string Records()
+        {
+            using (var client = new WebClient()) return client.DownloadString("http://127.0.0.1:18321/records");
+        }
+
+        public void Dispose()
+        {
+            webService.Kill();
+        }
+    }
+
+    [CollectionDefinition("stubs")]
+    public class StubsCollection : ICollectionFixture<StubServers> { }
+}
