@@ -1,0 +1,38 @@
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.Net;
+using UninstallSurvey;
+using Xunit;
+
+namespace Tests
+{
+    public class SurveyTests
+    {
+        [Fact]
+        public void LoadsQuestionsAndPostsAnswers()
+        {
+            Assert.Null(CommonBLL.Instance.GetAllQuestions());
+            Process server = StubServers.Start("survey.py", 18322);
+            try
+            {
+                var questions = CommonBLL.Instance.GetAllQuestions();
+                Assert.Equal("Thank you, from the survey server", questions.content.lables.thankStr);
+                Assert.Equal("3", questions.content.msg[0].options[0].children[0].id);
+
+                var answer = CommonBLL.Instance.PostAnswer(new SurveyPostAnswerModel
+                {
+                    records = new List<SurveyRecord> { new SurveyRecord { qId = "1", result = "6,8", imei = "35000" } }
+                });
+                Assert.Equal("0000", answer.code);
+                using (var client = new WebClient())
+                {
+                    Assert.Contains("\"result\": \"6,8\"", client.DownloadString("http://127.0.0.1:18322/records"));
+                }
+            }
+            finally
+            {
+                server.Kill();
+            }
+        }
+    }
+}
