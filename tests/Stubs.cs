@@ -30,9 +30,10 @@ namespace Tests
             throw new InvalidOperationException(script + " did not start");
         }
 
-        public static string Records()
+        /// <summary>What the stand-in on the port has recorded.</summary>
+        public static string Records(int port = 18321)
         {
-            using (var client = new WebClient()) return client.DownloadString("http://127.0.0.1:18321/records");
+            using (var client = new WebClient()) return client.DownloadString("http://127.0.0.1:" + port + "/records");
         }
 
         public void Dispose()

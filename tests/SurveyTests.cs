@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System.Diagnostics;
-using System.Net;
 using UninstallSurvey;
 using Xunit;
 
@@ -24,10 +23,7 @@ namespace Tests
                     records = new List<SurveyRecord> { new SurveyRecord { qId = "1", result = "6,8", imei = "35000" } }
                 });
                 Assert.Equal("0000", answer.code);
-                using (var client = new WebClient())
-                {
-                    Assert.Contains("\"result\": \"6,8\"", client.DownloadString("http://127.0.0.1:18322/records"));
-                }
+                Assert.Contains("\"result\": \"6,8\"", StubServers.Records(18322));
             }
             finally
             {
