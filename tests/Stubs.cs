@@ -13,10 +13,12 @@ namespace Tests
     {
         public static readonly string StubsDir = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "..", "..", "..", "..", "stubs"));
         private readonly Process webService;
+        private readonly Process devices;
 
         public StubServers()
         {
             webService = Start("webservice.py", 18321);
+            devices = Start("device.py", 18323);
         }
 
         public static Process Start(string script, int port)
@@ -39,6 +41,7 @@ namespace Tests
         public void Dispose()
         {
             webService.Kill();
+            devices.Kill();
         }
     }
 

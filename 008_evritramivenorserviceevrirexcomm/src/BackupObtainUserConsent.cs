@@ -8,7 +8,7 @@ using evritra.mivenor.service.framework.services.Device;
 using evritra.mivenor.service.framework.socket;
 using evritra.mivenor.service.evrirex.common.ObtainUserConsent.View;
 using evritra.mivenor.service.evrirex.hostproxy;
-using evritra.themes.generic.Component.HostMaskLayerWrapper;
+using static evritra.themes.generic.Component.HostMaskLayerWrapper;
 using evritra.themes.generic.Controls;
 using evritra.themes.generic.Dialog.Permissions;
 using System.Threading.Tasks;
@@ -118,11 +118,12 @@ namespace evritra.mivenor.service.evrirex.common.ObtainUserConsent
 
                             OkWindowModel model = new OkWindowModel();
                             var win = model.CreateWindow(
+                                HostProxy.Host.HostMainWindowHandle,
                                 windowsTitle,
                                 okButtonDesc,
                                 title,
                                 null,
-                                5);
+                                true);
                             HostProxy.HostMaskLayerWrapper.New(win, true, false, WindowStartupLocation.CenterOwner, CloseMaskOperation.ButtonClick)
                                 .ProcessWithMask(() =>
                                 {

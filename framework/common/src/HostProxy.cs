@@ -1,4 +1,8 @@
+using System.Windows.Threading;
+using evritra.mivenor.service.framework.services;
 using evritra.mivenor.service.framework.services.Model;
+using evritra.mivenor.service.framework.socket;
+using evritra.themes.generic.Component;
 
 namespace evritra.mivenor.service.evrirex.hostproxy
 {
@@ -6,6 +10,20 @@ namespace evritra.mivenor.service.evrirex.hostproxy
     public static class HostProxy
     {
         public static UserService User { get; } = new UserService();
+
+        public static IHost Host { get; set; }
+
+        /// <summary>The phones the host has found; set by the host.</summary>
+        public static DeviceManager deviceManager { get; set; }
+
+        public static SequenceGenerator Sequence { get; } = new SequenceGenerator();
+
+        /// <summary>The host's UI dispatcher; set by the host.</summary>
+        public static Dispatcher CurrentDispatcher { get; set; }
+
+        private static HostMaskLayerWrapper hostMaskLayerWrapper;
+
+        public static HostMaskLayerWrapper HostMaskLayerWrapper => hostMaskLayerWrapper ?? (hostMaskLayerWrapper = new HostMaskLayerWrapper());
     }
 }
 

@@ -1,0 +1,86 @@
+using System;
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Interop;
+using evritra.themes.generic.ViewModels;
+
+namespace evritra.themes.generic.ViewModels
+{
+    public class OKCancelViewModel : ViewModelBase
+    {
+        public bool IsOKResult { get; set; }
+    }
+}
+
+namespace evritra.themes.generic.Controls.Windows
+{
+    public class EvritraWindow : Window
+    {
+        public EvritraWindow()
+        {
+            ResizeMode = ResizeMode.NoResize;
+            ShowInTaskbar = false;
+        }
+    }
+}
+
+namespace evritra.themes.generic.Controls
+{
+    public class EvritraPopupWindow : Window
+    {
+        public PopupWindowModel WindowModel { get; set; }
+    }
+
+    /// <summary>Builds a small message window with a text and its buttons.</summary>
+    public class PopupWindowModel
+    {
+        public object ViewModel { get; protected set; }
+
+        public T GetViewModel<T>() where T : class => ViewModel as T;
+
+        protected EvritraPopupWindow Build(IntPtr owner, string title, string content, string okText, string cancelText, Action okCallback)
+        {
+            OKCancelViewModel vm = new OKCancelViewModel();
+            ViewModel = vm;
+            EvritraPopupWindow win = new EvritraPopupWindow { WindowModel = this, Title = title ?? string.Empty, SizeToContent = SizeToContent.WidthAndHeight, ResizeMode = ResizeMode.NoResize, MinWidth = 360 };
+            if (owner != IntPtr.Zero)
+            {
+                new WindowInteropHelper(win).Owner = owner;
+            }
+            StackPanel buttons = new StackPanel { Orientation = Orientation.Horizontal, HorizontalAlignment = HorizontalAlignment.Right };
+            Button ok = new Button { Content = okText, MinWidth = 80, Margin = new Thickness(6), IsDefault = true };
+            ok.Click += (s, e) => { vm.IsOKResult = true; win.Close(); okCallback?.Invoke(); };
+            buttons.Children.Add(ok);
+            if (cancelText != null)
+            {
+                Button cancel = new Button { Content = cancelText, MinWidth = 80, Margin = new Thickness(6), IsCancel = true };
+                cancel.Click += (s, e) => win.Close();
+                buttons.Children.Add(cancel);
+            }
+            StackPanel panel = new StackPanel { Margin = new Thickness(16) };
+            panel.Children.Add(new TextBlock { Text = content, TextWrapping = TextWrapping.Wrap, MaxWidth = 480, Margin = new Thickness(6) });
+            panel.Children.Add(buttons);
+            win.Content = panel;
+            return win;
+        }
+    }
+
+    public class OkWindowModel : PopupWindowModel
+    {
+        public EvritraPopupWindow CreateWindow(IntPtr owner, string title, string content, string okText, Action okCallback = null, bool topmost = false)
+        {
+            EvritraPopupWindow win = Build(owner, title, content, okText, null, okCallback);
+            win.Topmost = topmost;
+            return win;
+        }
+    }
+
+    /// <summary>Asks to proceed; IsOKResult of its OKCancelViewModel tells the answer.</summary>
+    public class PrivacyPopWindowModel : PopupWindowModel
+    {
+        public EvritraPopupWindow CreateWindow(IntPtr owner, string title, string content, string okText)
+        {
+            return Build(owner, title, content, okText, "Cancel", null);
+        }
+    }
+}

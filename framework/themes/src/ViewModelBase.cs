@@ -1,0 +1,38 @@
+using System;
+using System.ComponentModel;
+using System.Windows.Input;
+
+namespace evritra.themes.generic.ViewModels
+{
+    public class ViewModelBase : INotifyPropertyChanged
+    {
+        public event PropertyChangedEventHandler PropertyChanged;
+
+        protected void OnPropertyChanged(string propertyName)
+        {
+            PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(propertyName));
+        }
+    }
+}
+
+namespace evritra.themes.generic.Command
+{
+    public class ReplayCommand : ICommand
+    {
+        private readonly Action<object> execute;
+
+        public ReplayCommand(Action<object> execute)
+        {
+            this.execute = execute;
+        }
+
+        public event EventHandler CanExecuteChanged { add { } remove { } }
+
+        public bool CanExecute(object parameter) => true;
+
+        public void Execute(object parameter)
+        {
+            execute?.Invoke(parameter);
+        }
+    }
+}
