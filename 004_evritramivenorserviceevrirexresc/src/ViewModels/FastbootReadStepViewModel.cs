@@ -1,7 +1,7 @@
 using evritra.mivenor.service.common.log;
 using evritra.mivenor.service.common.utilities;
 using evritra.mivenor.service.common.webservices;
-using evritra.mivenor.service.common.webservices.Content.StaticResource;
+using static evritra.mivenor.service.common.webservices.Content.StaticResource;
 using evritra.mivenor.service.common.webservices.Services;
 using evritra.mivenor.service.framework.download.DownloadEngine;
 using evritra.mivenor.service.framework.lang;

@@ -26,7 +26,7 @@ using evritra.mivenor.service.common.log;
 using evritra.mivenor.service.evrirex.rescue.Entity.Contract;
 using System.IO;
 using System.Text.RegularExpressions;
-using evritra.mivenor.service.common.webservices.Content.StaticResource;
+using static evritra.mivenor.service.common.webservices.Content.StaticResource;
 
 namespace evritra.mivenor.service.evrirex.rescue.ViewModels
 {

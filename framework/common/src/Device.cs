@@ -16,7 +16,7 @@ namespace evritra.mivenor.service.framework.services.Device
 {
     public enum ConnectType { UNKNOWN, ADB, MTP, FASTBOOT, BACK_HOME }
 
-    public enum DeviceSoftStateEx { Offline, Connected, FastbootMode }
+    public enum DeviceSoftStateEx { Offline, Connected, FastbootMode, HOST_NOT_FIND_DEVICE }
 
     public enum DevicePhysicalStateEx { Offline, Online }
 
@@ -32,6 +32,20 @@ namespace evritra.mivenor.service.framework.services.Device
 
 namespace evritra.mivenor.service.framework.services
 {
+    public interface ILanguage
+    {
+        bool IsNeedTranslate();
+        string Translate(string text);
+    }
+
+    /// <summary>The program's texts are English only, so nothing needs translating.</summary>
+    public class LanguageService : ILanguage
+    {
+        public bool IsNeedTranslate() => false;
+
+        public string Translate(string text) => text;
+    }
+
     /// <summary>The host's main window, as handed to the plug-ins.</summary>
     public interface IHost
     {

@@ -13,6 +13,8 @@ namespace evritra.mivenor.service.evrirex.hostproxy
 
         public static IHost Host { get; set; }
 
+        public static ILanguage LanguageService { get; set; } = new LanguageService();
+
         /// <summary>The phones the host has found; set by the host.</summary>
         public static DeviceManager deviceManager { get; set; }
 

@@ -11,6 +11,7 @@ namespace evritra.mivenor.service.evrirex.flash.UserControls.Windows
         public RescuePreparation()
         {
             InitializeComponent();
+            UserControlsViewModel.Windows.RescuePreparationViewModel.Instance.CheckDevices();
         }
     }
 }

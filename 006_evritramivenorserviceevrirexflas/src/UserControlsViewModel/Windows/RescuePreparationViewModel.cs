@@ -13,7 +13,6 @@ using evritra.mivenor.service.common.webservices.Services;
 using evritra.mivenor.service.framework.services.Device;
 using evritra.mivenor.service.evrirex.flash.UserViewContext;
 using evritra.mivenor.service.evrirex.hostproxy;
-using evritra.mivenor.service.evrirex.rescue.entity;
 using evritra.themes.generic.Command;
 using evritra.themes.generic.ViewModels;
 using Newtonsoft.Json;
@@ -68,7 +67,7 @@ namespace evritra.mivenor.service.evrirex.flash.UserControlsViewModel.Windows
             IList<DeviceEx> deviceList = HostProxy.deviceManager.ConntectedDevices;
             if (masterDevice != null)
             {
-                if (masterDevice.ConnectType != ConnectType.BACK_HOME && masterDevice.SoftStatus != SoftStatus.HOST_NOT_FIND_DEVICE)
+                if (masterDevice.ConnectType != ConnectType.BACK_HOME && masterDevice.SoftStatus != DeviceSoftStateEx.HOST_NOT_FIND_DEVICE)
                 {
                     this.matchVisibility = Visibility.Visible;
                 }
