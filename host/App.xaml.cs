@@ -5,6 +5,7 @@ using System.Windows.Controls;
 using System.Windows.Interop;
 using evritra.mivenor.service.evrirex.flash.UserControls.Windows;
 using evritra.mivenor.service.evrirex.hostproxy;
+using evritra.mivenor.service.evrirex.phoneManager.OneKeyClone.View;
 using evritra.mivenor.service.framework.services;
 
 namespace HostExample
@@ -37,6 +38,7 @@ namespace HostExample
             StackPanel buttons = new StackPanel { Margin = new Thickness(16) };
             mainWindow = new Window { Title = "Host example", Width = 900, Height = 640, Content = buttons };
             AddButton(buttons, "Rescue preparation", () => new RescuePreparation { Owner = mainWindow }.ShowDialog());
+            AddButton(buttons, "One-key clone", () => new CloneWindow { Owner = mainWindow }.Show());
             MainWindow = mainWindow;
             mainWindow.Show();
         }

@@ -7,7 +7,6 @@ using System.Windows.Media;
 using System.Windows.Media.Animation;
 
 using evritra.mivenor.service.evrirex.phoneManager.ViewModels;
-using evritra.mivenor.service.evrirex.phoneManager.common.Log;
 using evritra.mivenor.service.evrirex.phoneManager.OneKeyClone;
 
 namespace evritra.mivenor.service.evrirex.phoneManager.OneKeyClone.View

@@ -4,8 +4,6 @@ using System.Windows.Input;
 
 using evritra.mivenor.service.evrirex.phoneManager.ViewModels;
 using evritra.mivenor.service.evrirex.phoneManager.OneKeyClone.ViewMode;
-using evritra.mivenor.service.evrirex.phoneManager.Manager;
-using evritra.mivenor.service.evrirex.phoneManager.common.Log;
 using evritra.mivenor.service.evrirex.phoneManager.OneKeyClone;
 
 namespace evritra.mivenor.service.evrirex.phoneManager.OneKeyClone.View

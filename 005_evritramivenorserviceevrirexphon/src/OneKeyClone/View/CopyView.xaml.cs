@@ -3,9 +3,7 @@ using System.Windows;
 using System.Windows.Controls;
 
 using evritra.mivenor.service.evrirex.phoneManager.ViewModels;
-using evritra.mivenor.service.evrirex.phoneManager.common.Log;
 using evritra.mivenor.service.evrirex.phoneManager.OneKeyClone;
-using evritra.mivenor.service.evrirex.phoneManager.OneKeyClone.Common;
 using System.Windows.Media;
 using System.Windows.Media.Animation;
 

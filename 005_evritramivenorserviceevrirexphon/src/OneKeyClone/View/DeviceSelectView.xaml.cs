@@ -6,7 +6,6 @@ using System.Windows.Controls;
 using System.Windows.Input;
 
 using evritra.mivenor.service.evrirex.phoneManager.ViewModels ;
-using evritra.mivenor.service.evrirex.phoneManager.common.Log;
 using evritra.mivenor.service.evrirex.phoneManager.OneKeyClone;
 
 namespace evritra.mivenor.service.evrirex.phoneManager.OneKeyClone.View

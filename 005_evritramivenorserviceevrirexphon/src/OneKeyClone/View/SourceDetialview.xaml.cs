@@ -2,8 +2,6 @@ using System.Windows;
 using System.Windows.Controls;
 
 using evritra.mivenor.service.evrirex.phoneManager.ViewModels;
-using evritra.mivenor.service.evrirex.phoneManager.common.Log;
-using evritra.mivenor.service.evrirex.phoneManager.OneKeyClone.Common ;
 using evritra.mivenor.service.evrirex.phoneManager.OneKeyClone;
 
 

@@ -2,9 +2,7 @@ using System.Windows;
 using System.Windows.Controls;
 
 using evritra.mivenor.service.evrirex.phoneManager.ViewModels;
-using evritra.mivenor.service.evrirex.phoneManager.common.Log;
 using evritra.mivenor.service.evrirex.phoneManager.OneKeyClone;
-using evritra.mivenor.service.evrirex.phoneManager.OneKeyClone.Common;
 
 namespace evritra.mivenor.service.evrirex.phoneManager.OneKeyClone.View
 {
