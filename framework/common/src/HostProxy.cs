@@ -13,6 +13,13 @@ namespace evritra.mivenor.service.evrirex.hostproxy
 
         public static IHost Host { get; set; }
 
+        public static GoogleAnalyticsTracker GoogleAnalyticsTracker { get; } = new GoogleAnalyticsTracker();
+
+        /// <summary>The host's panels and navigation; set by the host.</summary>
+        public static IHostOperationService HostOperationService { get; set; }
+
+        public static IHostNavigation HostNavigation { get; set; }
+
         public static ILanguage LanguageService { get; set; } = new LanguageService();
 
         /// <summary>The phones the host has found; set by the host.</summary>
@@ -41,5 +48,23 @@ namespace evritra.mivenor.service.framework.services.Model
     public class UserService
     {
         public UserInfo user { get; set; }
+    }
+}
+
+namespace evritra.mivenor.service.framework.services
+{
+    public class GoogleAnalyticsTracker
+    {
+        public GoogleAnalytics.Tracker Tracker { get; } = new GoogleAnalytics.SimpleTracker();
+    }
+
+    public interface IHostOperationService
+    {
+        void ShowDownloadPanel();
+    }
+
+    public interface IHostNavigation
+    {
+        string CurrentPluginID { get; }
     }
 }
