@@ -12,6 +12,10 @@ namespace evritra.themes.generic.ViewModels
         {
             PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(propertyName));
         }
+
+        public virtual void LoadData(object data) { }
+
+        public virtual void Dispose() { }
     }
 }
 

@@ -1,0 +1,135 @@
+using System;
+using System.Collections.Generic;
+using System.Collections.ObjectModel;
+using System.Threading.Tasks;
+using System.Windows;
+using evritra.mivenor.service.common.log;
+using evritra.themes.generic.Command;
+
+namespace evritra.mivenor.service.evrirex.rescue.ViewModels
+{
+    public class ConditionMatchedEventArgs : EventArgs
+    {
+        public ConditionMatchedEventArgs(object content)
+        {
+            Content = content;
+        }
+
+        public object Content { get; private set; }
+    }
+
+    /// <summary>
+    /// One step of the rescue selection: it loads its items on a worker task, and tells the next
+    /// step through ConditionMatched / ConditionUnmatched when its choice is made or undone.
+    /// </summary>
+    public class RescueStepViewModel : RescueViewModelBase
+    {
+        private object tag;
+        private object content;
+        private object tipsTitle;
+        private object tipsContent;
+        private bool isLastStep;
+        private Visibility rootContainerVisiblity = Visibility.Collapsed;
+        private Visibility nextStepIconVisiblity = Visibility.Hidden;
+
+        public RescueStepViewModel()
+        {
+            TipsLinkClickCommand = new ReplayCommand(TipsLinkClickCommandhandler);
+        }
+
+        public event EventHandler<ConditionMatchedEventArgs> ConditionMatched;
+
+        public event EventHandler ConditionUnmatched;
+
+        public ObservableCollection<ListBoxItemViewModel> StepComboBoxItemSource { get; } = new ObservableCollection<ListBoxItemViewModel>();
+
+        /// <summary>Loaded lists by key, so a choice made again is not asked again.</summary>
+        public Dictionary<string, object> Cache { get; } = new Dictionary<string, object>();
+
+        /// <summary>The task of the last LoadDatasAsync.</summary>
+        public Task LoadingTask { get; private set; } = Task.FromResult(0);
+
+        public ReplayCommand TipsLinkClickCommand { get; }
+
+        public object Tag
+        {
+            get { return tag; }
+            set { tag = value; OnPropertyChanged("Tag"); }
+        }
+
+        public object Content
+        {
+            get { return content; }
+            set { content = value; OnPropertyChanged("Content"); }
+        }
+
+        public object TipsTitle
+        {
+            get { return tipsTitle; }
+            set { tipsTitle = value; OnPropertyChanged("TipsTitle"); }
+        }
+
+        public object TipsContent
+        {
+            get { return tipsContent; }
+            set { tipsContent = value; OnPropertyChanged("TipsContent"); }
+        }
+
+        public bool IsLastStep
+        {
+            get { return isLastStep; }
+            set { isLastStep = value; OnPropertyChanged("IsLastStep"); }
+        }
+
+        public Visibility RootContainerVisiblity
+        {
+            get { return rootContainerVisiblity; }
+            set { rootContainerVisiblity = value; OnPropertyChanged("RootContainerVisiblity"); }
+        }
+
+        public Visibility NextStepIconVisiblity
+        {
+            get { return nextStepIconVisiblity; }
+            set { nextStepIconVisiblity = value; OnPropertyChanged("NextStepIconVisiblity"); }
+        }
+
+        public void LoadDatasAsync(params object[] parameter)
+        {
+            LoadingTask = Task.Run(() =>
+            {
+                try
+                {
+                    LoadDatasAsyncTaskProcesser(parameter);
+                }
+                catch (Exception ex)
+                {
+                    LogHelper.LogInstance.Error("Loading the step's data failed: " + ex);
+                }
+            });
+        }
+
+        protected virtual void LoadDatasAsyncTaskProcesser(params object[] parameter) { }
+
+        protected virtual void OnConditionMatched(object sender, ConditionMatchedEventArgs e)
+        {
+            ConditionMatched?.Invoke(sender, e);
+        }
+
+        protected virtual void OnConditionUnMatched(object sender, EventArgs e)
+        {
+            ConditionUnmatched?.Invoke(sender, e);
+        }
+
+        /// <summary>The step before this one has matched; e carries its choice.</summary>
+        protected virtual void PrevStepMatchedHandler(object sender, ConditionMatchedEventArgs e) { }
+
+        public virtual void TipsLinkClickCommandhandler(object data) { }
+
+        public virtual void Reset() { }
+
+        public virtual void Show()
+        {
+            RootContainerVisiblity = Visibility.Visible;
+        }
+    }
+}
