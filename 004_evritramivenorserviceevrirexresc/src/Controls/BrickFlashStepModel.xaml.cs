@@ -3,7 +3,7 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media;
 using System.Windows.Media.Animation;
-using evritra.mivenor.service.evrirex.rescue.entity;
+using evritra.mivenor.service.evrirex.rescue.Entity;
 namespace evritra.mivenor.service.evrirex.rescue.Controls
 {
     /// <summary>

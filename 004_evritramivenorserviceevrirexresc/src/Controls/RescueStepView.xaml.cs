@@ -1,6 +1,6 @@
 using evritra.mivenor.service.framework.download;
 using evritra.mivenor.service.evrirex.rescue.common;
-using evritra.mivenor.service.evrirex.rescue.entity;
+using evritra.mivenor.service.evrirex.rescue.Entity;
 using System.Runtime.CompilerServices;
 using System.Windows;
 using System.Windows.Controls;

@@ -1,6 +1,6 @@
 using GoogleAnalytics;
 using evritra.mivenor.service.evrirex.rescue.common;
-using evritra.mivenor.service.evrirex.rescue.entity;
+using evritra.mivenor.service.evrirex.rescue.Entity;
 using System.Windows;
 using System.Windows.Controls;
 

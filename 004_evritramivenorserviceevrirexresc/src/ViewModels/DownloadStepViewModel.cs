@@ -1,6 +1,7 @@
 using evritra.mivenor.service.common.log;
 using evritra.mivenor.service.common.utilities;
 using evritra.mivenor.service.framework.services.Download;
+using evritra.mivenor.service.framework.download.DownloadUnity;
 using evritra.mivenor.service.evrirex.flash.common;
 using evritra.mivenor.service.evrirex.hostproxy;
 using evritra.mivenor.service.evrirex.rescue.common;

@@ -10,12 +10,20 @@ namespace evritra.mivenor.service.evrirex.rescue.ViewModels
 {
     public class ConditionMatchedEventArgs : EventArgs
     {
-        public ConditionMatchedEventArgs(object content)
+        public ConditionMatchedEventArgs(object content, string code = null, object extraData = null)
         {
             Content = content;
+            this.code = code;
+            this.extraData = extraData;
         }
 
         public object Content { get; private set; }
+
+        /// <summary>How the match was made (the trigger type the service answered).</summary>
+        public string code { get; private set; }
+
+        /// <summary>What travels with the match to the later steps, e.g. the device info.</summary>
+        public object extraData { get; private set; }
     }
 
     /// <summary>

@@ -31,7 +31,7 @@ using System.Media;
 using System.Threading;
 using System.Threading.Tasks;
 using System.Windows;
-using DownloadStatus = evritra.mivenor.service.framework.download.DownloadStatus;
+using DownloadStatus = evritra.mivenor.service.framework.download.DownloadUnity.DownloadStatus;
 
 namespace evritra.mivenor.service.evrirex.rescue.ViewModels
 {

@@ -1,10 +1,10 @@
 using System;
 using System.IO;
 using evritra.mivenor.service.common.utilities;
-using evritra.mivenor.service.framework.download;
+using evritra.mivenor.service.framework.download.DownloadUnity;
 using evritra.mivenor.service.framework.services.Download;
 
-namespace evritra.mivenor.service.framework.download
+namespace evritra.mivenor.service.framework.download.DownloadUnity
 {
     public enum DownloadStatus { Wait, Downloading, Pause, Stop, Error, WaitRedownload, CheckMd5File, Complete, Unzipping, UnzipFailed, Success }
 }
