@@ -2,13 +2,26 @@ using System;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Interop;
+using System.Windows.Media;
 using evritra.themes.generic.ViewModels;
 
 namespace evritra.themes.generic.ViewModels
 {
+    /// <summary>The answer and the look of an OK/Cancel window.</summary>
     public class OKCancelViewModel : ViewModelBase
     {
         public bool IsOKResult { get; set; }
+        public ImageSource TitleIconImageSource { get; set; }
+        public double TitleFontSize { get; set; } = 16;
+        public Brush TitleForeground { get; set; }
+        public double ContentFontSize { get; set; } = 13;
+        public Brush ContentForeground { get; set; }
+        public Brush CancelButtonBackground { get; set; }
+        public Brush CancelButtonMouseOverBackground { get; set; }
+        public Brush CancelButtonForeground { get; set; }
+        public double CancelButtonTextFontSize { get; set; } = 13;
+
+        public static OKCancelViewModel DefaultValues() => new OKCancelViewModel();
     }
 }
 
@@ -36,13 +49,20 @@ namespace evritra.themes.generic.Controls
     {
         public object ViewModel { get; protected set; }
 
+        /// <summary>The window's template; the plain window look when null.</summary>
+        public ControlTemplate ContentControlTemplate { get; set; }
+
         public T GetViewModel<T>() where T : class => ViewModel as T;
 
         protected EvritraPopupWindow Build(IntPtr owner, string title, string content, string okText, string cancelText, Action okCallback)
         {
-            OKCancelViewModel vm = new OKCancelViewModel();
+            OKCancelViewModel vm = ViewModel as OKCancelViewModel ?? OKCancelViewModel.DefaultValues();
             ViewModel = vm;
-            EvritraPopupWindow win = new EvritraPopupWindow { WindowModel = this, Title = title ?? string.Empty, SizeToContent = SizeToContent.WidthAndHeight, ResizeMode = ResizeMode.NoResize, MinWidth = 360 };
+            EvritraPopupWindow win = new EvritraPopupWindow { WindowModel = this, Title = title ?? string.Empty, SizeToContent = SizeToContent.WidthAndHeight, ResizeMode = ResizeMode.NoResize, MinWidth = 360, DataContext = vm };
+            if (ContentControlTemplate != null)
+            {
+                win.Template = ContentControlTemplate;
+            }
             if (owner != IntPtr.Zero)
             {
                 new WindowInteropHelper(win).Owner = owner;
@@ -58,11 +78,22 @@ namespace evritra.themes.generic.Controls
                 buttons.Children.Add(cancel);
             }
             StackPanel panel = new StackPanel { Margin = new Thickness(16) };
-            panel.Children.Add(new TextBlock { Text = content, TextWrapping = TextWrapping.Wrap, MaxWidth = 480, Margin = new Thickness(6) });
+            panel.Children.Add(new TextBlock { Text = content, TextWrapping = TextWrapping.Wrap, MaxWidth = 480, Margin = new Thickness(6), FontSize = vm.ContentFontSize, Foreground = vm.ContentForeground ?? Brushes.Black });
             panel.Children.Add(buttons);
             win.Content = panel;
             return win;
         }
+    }
+
+    /// <summary>A popup whose view model starts as GetDefaultViewModel gives it.</summary>
+    public class OkCancelWindowModel : PopupWindowModel
+    {
+        public OkCancelWindowModel()
+        {
+            ViewModel = GetDefaultViewModel();
+        }
+
+        protected virtual ViewModelBase GetDefaultViewModel() => OKCancelViewModel.DefaultValues();
     }
 
     public class OkWindowModel : PopupWindowModel
