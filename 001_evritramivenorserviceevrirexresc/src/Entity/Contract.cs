@@ -15,6 +15,9 @@ namespace evritra.mivenor.service.evrirex.rescue.Entity.Contract
         public string ModelName { get; set; }
         public string MarketName { get; set; }
         public string Recipe { get; set; }
+        public string PlatForm { get; set; }
+        /// <summary>Whether the model can be read in fastboot mode.</summary>
+        public bool ReadSupport { get; set; }
     }
 
     public class DeviceModelInfoListModel
@@ -65,6 +68,7 @@ namespace evritra.mivenor.service.evrirex.rescue.Entity.Contract
         public string URI { get; set; }
         public string MD5 { get; set; }
         public string Type { get; set; }
+        public bool UnZip { get; set; }
     }
 
     public class ParamPropertyModel

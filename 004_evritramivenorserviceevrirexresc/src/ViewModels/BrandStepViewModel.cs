@@ -66,7 +66,7 @@ namespace evritra.mivenor.service.evrirex.rescue.ViewModels
         {
             var selectedValue = (e.Content as ListBoxItemViewModel).Tag as KeyValueModel;
             ResourceRequestModel requestModel = this.Tag as ResourceRequestModel;
-            requestModel.AddParameter("brand", selectedValue.key);
+            requestModel.AddParameter("brand", selectedValue.Key);
             requestModel.AddParameter("brandValue", selectedValue.Value);
             base.OnConditionMatched(sender, e);
         }

@@ -32,7 +32,6 @@ namespace evritra.mivenor.service.evrirex.rescue.ViewModels
     /// </summary>
     public class RescueStepViewModel : RescueViewModelBase
     {
-        private object tag;
         private object content;
         private object tipsTitle;
         private object tipsContent;
@@ -58,12 +57,6 @@ namespace evritra.mivenor.service.evrirex.rescue.ViewModels
         public Task LoadingTask { get; private set; } = Task.FromResult(0);
 
         public ReplayCommand TipsLinkClickCommand { get; }
-
-        public object Tag
-        {
-            get { return tag; }
-            set { tag = value; OnPropertyChanged("Tag"); }
-        }
 
         public object Content
         {

@@ -11,7 +11,11 @@ namespace evritra.mivenor.service.common.log
 
         public void Info(string message) { Write("INFO", message); }
 
+        public void Warn(string message) { Write("WARN", message); }
+
         public void Error(string message) { Write("ERROR", message); }
+
+        public void Error(string message, Exception ex) { Write("ERROR", message + ": " + ex); }
 
         private static void Write(string level, string message)
         {

@@ -23,6 +23,12 @@ namespace evritra.themes.generic.ViewModels
             ComboBoxDropDownOpenOrCloseCommand = new ReplayCommand(data => OnComboBoxDropDownOpenOrClose(true.Equals(data)));
         }
 
+        /// <summary>The text shown for this view model as an item of a combo box.</summary>
+        public string ItemText { get; set; }
+
+        /// <summary>What the item stands for.</summary>
+        public object Tag { get; set; }
+
         /// <summary>False makes the next selection change pass unhandled (it is set back to true then).</summary>
         public bool IsFireComboBoxSelectionChanged { get; set; } = true;
 
