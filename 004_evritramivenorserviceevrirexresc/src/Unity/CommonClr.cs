@@ -41,7 +41,7 @@ namespace evritra.mivenor.service.evrirex.rescue.Unity
             {
                 // Only the lowercased running name is compared, so strProcessName must be
                 // lowercase and without ".exe"; only the first match is killed.
-                Process process = Process.GetProcesses().ToList<Process>().Find(p => p.ProcessName.ToLower() == strProcessName);
+                System.Diagnostics.Process process = System.Diagnostics.Process.GetProcesses().ToList<System.Diagnostics.Process>().Find(p => p.ProcessName.ToLower() == strProcessName);
                 if (process != null)
                 {
                     process.Kill();

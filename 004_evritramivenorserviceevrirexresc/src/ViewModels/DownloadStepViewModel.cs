@@ -72,7 +72,7 @@ namespace evritra.mivenor.service.evrirex.rescue.ViewModels
                 BottomMouseOverBackgroundBrush = new ImageBrush(evritra.themes.generic.ComponentResources.SingleInstance.GetResource("drawingImage_downloadBottomMouseOver") as ImageSource) { Stretch = Stretch.None },
                 BottomDisabledBackgroundBrush = new ImageBrush(evritra.themes.generic.ComponentResources.SingleInstance.GetResource("drawingImage_downloadDisableBottomNormal") as ImageSource) { Stretch = Stretch.None }
             };
-            DownloadCommand = new ReplayCommand(DownloadCommandHanlder);
+            DownloadCommand = new RelayCommand(DownloadCommandHanlder);
             // This handler is attached on every call and never detached, so Initialize must run
             // only once per instance or unzip failures are handled twice.
             FlashContext.SingleInstance.DownloadManager.DownloadStatusChanged += DownloadManager_DownloadStatusChanged;
@@ -554,7 +554,7 @@ namespace evritra.mivenor.service.evrirex.rescue.ViewModels
 
         #endregion
 
-        public ReplayCommand DownloadCommand
+        public RelayCommand DownloadCommand
         {
             get;
             private set;

@@ -48,7 +48,26 @@ namespace evritra.mivenor.service.evrirex.rescue.ViewModels
 
         public event EventHandler ConditionUnmatched;
 
-        public ObservableCollection<ListBoxItemViewModel> StepComboBoxItemSource { get; } = new ObservableCollection<ListBoxItemViewModel>();
+        private ObservableCollection<ListBoxItemViewModel> stepComboBoxItemSource = new ObservableCollection<ListBoxItemViewModel>();
+        private bool isDataLoading;
+
+        public ObservableCollection<ListBoxItemViewModel> StepComboBoxItemSource
+        {
+            get { return stepComboBoxItemSource; }
+            set { stepComboBoxItemSource = value; OnPropertyChanged("StepComboBoxItemSource"); }
+        }
+
+        /// <summary>The step that comes after this one; LastStep the one before.</summary>
+        public RescueStepViewModel NextStep { get; set; }
+
+        public RescueStepViewModel LastStep { get; set; }
+
+        /// <summary>True while the step loads its items.</summary>
+        public bool IsDataLoading
+        {
+            get { return isDataLoading; }
+            set { isDataLoading = value; OnPropertyChanged("IsDataLoading"); }
+        }
 
         /// <summary>Loaded lists by key, so a choice made again is not asked again.</summary>
         public Dictionary<string, object> Cache { get; } = new Dictionary<string, object>();
@@ -110,6 +129,16 @@ namespace evritra.mivenor.service.evrirex.rescue.ViewModels
         }
 
         protected virtual void LoadDatasAsyncTaskProcesser(params object[] parameter) { }
+
+        protected void OnBeginDataLoading()
+        {
+            IsDataLoading = true;
+        }
+
+        protected void OnEndDataLoading()
+        {
+            IsDataLoading = false;
+        }
 
         protected virtual void OnConditionMatched(object sender, ConditionMatchedEventArgs e)
         {

@@ -27,6 +27,7 @@ using evritra.mivenor.service.evrirex.rescue.Entity.Contract;
 using System.IO;
 using System.Text.RegularExpressions;
 using static evritra.mivenor.service.common.webservices.Content.StaticResource;
+using Command = evritra.themes.generic.Command;
 
 namespace evritra.mivenor.service.evrirex.rescue.ViewModels
 {
@@ -360,7 +361,7 @@ namespace evritra.mivenor.service.evrirex.rescue.ViewModels
             });
             // A result of 1 applies the detected model to the product and model selectors. It then
             // returns false to the runner.
-            if (result==1)
+            if (result == MessageBoxResult.OK)
             {
                 _hostStep.ProductStepViewModel.ResetMarketNameComboBoxValue(newmodelName);
                 _hostStep.DeviceModelStepViewModel.ResetModelNameComboBoxValue(_hostStep.ProductStepViewModel.GetModelNameSet(newmodelName), newmodelName);

@@ -13,6 +13,7 @@ namespace evritra.themes.generic.ViewModels
         private object comboBoxWatermark;
         private object comboBoxSelectedValue;
         private bool isEditable;
+        private bool isDropDownEnabled = true;
         private Visibility comboBoxMoreButtonVisibility = Visibility.Collapsed;
 
         public LComboBoxViewModel()
@@ -51,6 +52,12 @@ namespace evritra.themes.generic.ViewModels
         {
             get { return isEditable; }
             set { isEditable = value; OnPropertyChanged("IsEditable"); }
+        }
+
+        public bool IsDropDownEnabled
+        {
+            get { return isDropDownEnabled; }
+            set { isDropDownEnabled = value; OnPropertyChanged("IsDropDownEnabled"); }
         }
 
         public Visibility ComboBoxMoreButtonVisibility

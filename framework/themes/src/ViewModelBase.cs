@@ -39,4 +39,10 @@ namespace evritra.themes.generic.Command
             execute?.Invoke(parameter);
         }
     }
+
+    /// <summary>A command whose action takes no parameter.</summary>
+    public class RelayCommand : ReplayCommand
+    {
+        public RelayCommand(Action execute) : base(parameter => execute()) { }
+    }
 }

@@ -3,6 +3,7 @@ using System;
 using System.Timers;
 using System.Windows;
 using System.Windows.Controls;
+using System.Windows.Media;
 using System.Windows.Media.Animation;
 
 namespace evritra.mivenor.service.evrirex.rescue.Controls.CustomUserControls
