@@ -13,6 +13,8 @@ namespace evritra.mivenor.service.common.log
 
         public void Warn(string message) { Write("WARN", message); }
 
+        public void Warn(string message, Exception ex) { Write("WARN", message + ": " + ex); }
+
         public void Error(string message) { Write("ERROR", message); }
 
         public void Error(string message, Exception ex) { Write("ERROR", message + ": " + ex); }

@@ -1,13 +1,12 @@
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media;
+using evritra.mivenor.service.framework.smartdevice;
 
-namespace evritra.mivenor.service.framework.smartdevice
+namespace evritra.mivenor.service.evrirex.flash.common
 {
-    public enum ButtonStyle { OK, SnBtn, Style_1, Style_2, OkCancelStyle, CommonStyle, AutoCloseStyle, MessageBoxOnly }
-
     /// <summary>Modal message box on the UI thread; it answers 1 when the first button is clicked, else 0.</summary>
-    public class Messagebox
+    public class Messagebox : IMessageBox
     {
         public static Messagebox Instance { get; } = new Messagebox();
 
