@@ -17,6 +17,20 @@ namespace evritra.mivenor.service.common.utilities
         }
 
         public static string ServiceInterfaceUrl => GetSetting("ServiceInterfaceUrl");
+
+        private static string LocalPath(string key) => Path.Combine(AppDomain.CurrentDomain.BaseDirectory, GetSetting(key));
+
+        /// <summary>Where ROMs are downloaded and unzipped.</summary>
+        public static string SaveRomPath => LocalPath("saveRomPath");
+
+        /// <summary>The log a failed rescue leaves, uploaded to the service.</summary>
+        public static string RescueFailedLogPath => LocalPath("rescueFailedLogPath");
+
+        /// <summary>The list of manual matches whose resources were downloaded.</summary>
+        public static string DownloadedMatchPath => LocalPath("downloadedMatchPath");
+
+        /// <summary>The user's options file, with the devices each user registered.</summary>
+        public static string DefaultOptionsFileName => GetSetting("defaultOptionsFileName");
     }
 }
 

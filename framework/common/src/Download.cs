@@ -22,7 +22,7 @@ namespace evritra.mivenor.service.framework.services.Download
     {
         public string GetFilePath(string url)
         {
-            return Path.Combine(Configurations.GetSetting("saveRomPath"), Path.GetFileName(new Uri(url).LocalPath));
+            return Path.Combine(Configurations.SaveRomPath, Path.GetFileName(new Uri(url).LocalPath));
         }
     }
 }

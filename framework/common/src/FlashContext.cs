@@ -42,4 +42,21 @@ namespace evritra.mivenor.service.evrirex.flash.common
         /// <summary>True while a rescue runs, so the host keeps the plug-in open.</summary>
         public bool IsExecuteRescueWork { get; set; }
     }
+
+    /// <summary>After a rescue: a failed one leads the user to the host's tutorial for the brand and category.</summary>
+    public static class FlashFailedGuide
+    {
+        public static void CollectFalshResult(string userId, string modelName, bool success)
+        {
+            LogHelper.LogInstance.Info(string.Format("rescue result of user {0}, model {1}: {2}", userId, modelName, success ? "success" : "failed"));
+        }
+
+        public static void Show(string key, bool success)
+        {
+            if (!success)
+            {
+                FlashContext.SingleInstance.TutorialClickAction?.Invoke(key);
+            }
+        }
+    }
 }

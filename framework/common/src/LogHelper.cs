@@ -1,5 +1,6 @@
 using System;
 using System.Diagnostics;
+using System.Text;
 
 namespace evritra.mivenor.service.common.log
 {
@@ -21,7 +22,32 @@ namespace evritra.mivenor.service.common.log
 
         private static void Write(string level, string message)
         {
-            Trace.WriteLine(string.Format("{0:yyyy-MM-dd HH:mm:ss} {1} {2}", DateTime.Now, level, message));
+            string line = string.Format("{0:yyyy-MM-dd HH:mm:ss} {1} {2}", DateTime.Now, level, message);
+            Trace.WriteLine(line);
+            BusinessLog.Instance.Append(line);
+        }
+    }
+
+    /// <summary>The log lines of the current piece of work, sent along when it fails.</summary>
+    public class BusinessLog
+    {
+        private readonly StringBuilder lines = new StringBuilder();
+
+        public static BusinessLog Instance { get; } = new BusinessLog();
+
+        public void Append(string line)
+        {
+            lock (lines) lines.AppendLine(line);
+        }
+
+        public void Clear()
+        {
+            lock (lines) lines.Clear();
+        }
+
+        public override string ToString()
+        {
+            lock (lines) return lines.ToString();
         }
     }
 }
