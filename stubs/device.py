@@ -3,7 +3,8 @@
 
 A TCP server on 127.0.0.1 speaking JSON lines. {"action": "listDevices"} lists the devices of
 device_data.json; {"device": id, "action": A, "sequence": n, "params": [...]} is answered as that
-device's settings say: for obtainUserConsent its "consent" ("1" allow, "0" deny, absent: no answer).
+device's settings say: for obtainUserConsent its "consent" ("1" allow, "0" deny, absent: no answer),
+for getFastbootVars its "fastbootVars", for flash its "flashResult" (SUCCESS or FAILED).
 Usage: python3 device.py [port]   (default 18323)
 """
 import json, os, socketserver, sys
@@ -21,6 +22,10 @@ class Handler(socketserver.StreamRequestHandler):
             answer = {"action": action + "Response", "sequence": request.get("sequence")}
             if action == "listDevices":
                 answer["devices"] = DATA["devices"]
+            elif action == "getFastbootVars":
+                answer["content"] = [{"Key": k, "Value": v} for k, v in DEVICES[request["device"]].get("fastbootVars", {}).items()]
+            elif action == "flash":
+                answer["content"] = [{"Key": "result", "Value": DEVICES[request["device"]].get("flashResult", "FAILED")}]
             else:
                 value = DEVICES.get(request.get("device"), {}).get("consent")
                 if value is None:

@@ -59,7 +59,8 @@ def answer(path, req):
     if path == "/rescue/modellist":
         found = [p for p in DATA["products"] if p["category"] == req.get("category") and p["brand"] == req.get("brand")
                  and req.get("marketName") in (None, p["MarketName"])]
-        models = lambda ps: [{"ModelName": p["ModelName"], "MarketName": p["MarketName"]} for p in ps]
+        models = lambda ps: [{"ModelName": p["ModelName"], "MarketName": p["MarketName"], "Recipe": p["Recipe"],
+                              "PlatForm": p.get("platForm"), "ReadSupport": p.get("readSupport", False)} for p in ps]
         here = [p for p in found if p["country"] == req.get("country", "")]
         return {"ModelList": models(here), "MoreModelList": models([p for p in found if p not in here])} if found else None
     if path == "/rescue/modelname":
@@ -72,6 +73,9 @@ def answer(path, req):
         return codes and {"ModelName": req.get("ModelName"), "HWCodes": codes}
     if path in ("/rescue/resources", "/rescue/evritraresources", "/rescue/motoresources"):
         return match_resources(req.get("modelName"), req)
+    if path == "/rescue/automatch/getparamsmapping":
+        model = (req.get("modelName") or "").lower()
+        return {"params": sorted({k for r in DATA["resources"] if r["modelName"].lower() == model for k in r["params"]})}
     if path == "/rescue/automatch/getrom":
         return match_resources(req.get("modelName"), req.get("params") or {})
     if path == "/rescue/checksupportfastboot":
@@ -103,6 +107,8 @@ class Handler(BaseHTTPRequestHandler):
         if self.path == "/records":
             with LOCK:
                 return self.send(200, json.dumps(RECORDS).encode())
+        if self.path.startswith("/recipes/") and self.path[len("/recipes/"):] in DATA["recipes"]:
+            return self.send(200, json.dumps(DATA["recipes"][self.path[len("/recipes/"):]]).encode())
         data = FILES.get(self.path[len("/files/"):]) if self.path.startswith("/files/") else None
         if data is None:
             return self.send(404, b"")

@@ -4,7 +4,7 @@ using evritra.mivenor.service.evrirex.rescue.Entity;
 using evritra.mivenor.service.evrirex.rescue.Unity;
 using System;
 using System.Linq;
-using evritra.mivenor.service.evrirex.rescue.Manager;
+using evritra.mivenor.service.evrirex.rescue.manager;
 
 namespace evritra.mivenor.service.evrirex.rescue.Business
 {

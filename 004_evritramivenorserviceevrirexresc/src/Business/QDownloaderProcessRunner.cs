@@ -1,4 +1,4 @@
-using evritra.mivenor.service.evrirex.rescue.Manager;
+using evritra.mivenor.service.evrirex.rescue.manager;
 using System;
 using System.Linq;
 using System.Text;

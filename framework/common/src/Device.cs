@@ -27,6 +27,8 @@ namespace evritra.mivenor.service.framework.services.Device
         public ConnectType ConnectType { get; set; }
         public DeviceSoftStateEx SoftStatus { get; set; }
         public DevicePhysicalStateEx PhysicalStatus { get; set; }
+        /// <summary>True while a plug-in works with the device, so others leave it alone.</summary>
+        public bool IsLockedForBusiness { get; set; }
     }
 }
 

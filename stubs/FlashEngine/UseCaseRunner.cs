@@ -1,0 +1,95 @@
+// Stand-in for the flashing engine, not the real one: it does not flash. It reads the phone's
+// fastboot variables and the flash result from the device stand-in (stubs/device.py), walks the
+// recipe's steps that the web service serves, and reports them to the caller's monitor.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Net;
+using evritra.mivenor.service.framework.devicemgt;
+using evritra.mivenor.service.framework.services.Device;
+using evritra.mivenor.service.framework.msgConstant;
+using evritra.mivenor.service.framework.socket;
+using Newtonsoft.Json.Linq;
+
+namespace evritra.mivenor.service.framework.smartdevice
+{
+    public enum UseCase { SimpleDetect, FLASH }
+
+    public enum RecipeMessageType { Information, Progress, Download, Data, Done, IMEI_AND_MODEL_NAME, Finish }
+
+    public enum Result { SUCCESS, FAILED, CANCELLATION }
+
+    public class RecipeMessage
+    {
+        public object Message { get; set; }
+        public double Progress { get; set; }
+        public Result OverallResult { get; set; }
+    }
+
+    /// <summary>The files a recipe flashes, by kind.</summary>
+    public class RecipeResources
+    {
+        public const string Rom = "Rom";
+        public const string TooL = "Tool";
+        public const string CountryCode = "CountryCode";
+
+        public Dictionary<string, string> Resources { get; } = new Dictionary<string, string>();
+
+        public void AddResource(string kind, string uri)
+        {
+            Resources[kind] = uri;
+        }
+    }
+
+    public class UseCaseRunner
+    {
+        /// <summary>
+        /// SimpleDetect reports the device's variables as Data, then Done. FLASH reports the IMEI and model
+        /// name (stopping with CANCELLATION when the monitor refuses them), each recipe step as Information
+        /// and Progress, then Finish with the device's result. True when the run succeeded.
+        /// </summary>
+        public bool Run(UseCase useCase, DeviceEx device, string recipe, RecipeResources resources, Func<RecipeMessageType, object, bool> monitor, bool wait)
+        {
+            SortedList<string, string> vars = new SortedList<string, string>(Ask(device, "getFastbootVars").ToDictionary(p => p.Key, p => p.Value));
+            if (useCase == UseCase.SimpleDetect)
+            {
+                monitor(RecipeMessageType.Data, new RecipeMessage { Message = vars });
+                monitor(RecipeMessageType.Done, new RecipeMessage { OverallResult = Result.SUCCESS });
+                return true;
+            }
+            vars.TryGetValue("sku", out string modelName);
+            vars.TryGetValue("imei", out string imei);
+            if (!monitor(RecipeMessageType.IMEI_AND_MODEL_NAME, new Dictionary<string, string> { { "modelname", modelName }, { "imei", imei } }))
+            {
+                monitor(RecipeMessageType.Finish, new RecipeMessage { OverallResult = Result.CANCELLATION, Message = "The rescue was cancelled." });
+                return false;
+            }
+            List<string> steps;
+            using (WebClient client = new WebClient())
+            {
+                steps = JObject.Parse(client.DownloadString(recipe))["steps"].Values<string>().ToList();
+            }
+            for (int i = 0; i < steps.Count; i++)
+            {
+                monitor(RecipeMessageType.Information, new RecipeMessage { Message = steps[i] });
+                monitor(RecipeMessageType.Progress, new RecipeMessage { Progress = (i + 1) * 90.0 / steps.Count });
+            }
+            string answer = Ask(device, "flash", resources?.Resources.Values.ToList()).FirstOrDefault()?.Value;
+            Result result = answer == "SUCCESS" ? Result.SUCCESS : Result.FAILED;
+            monitor(RecipeMessageType.Progress, new RecipeMessage { Progress = 100, OverallResult = result });
+            monitor(RecipeMessageType.Finish, new RecipeMessage { OverallResult = result, Message = result == Result.SUCCESS ? "The device was rescued." : "The device could not be rescued." });
+            return result == Result.SUCCESS;
+        }
+
+        private static List<PropItem> Ask(DeviceEx device, string action, List<string> parameters = null)
+        {
+            List<PropItem> content = null;
+            using (MessageReaderAndWriter rw = ((TcpAndroidDevice)device).MessageManager.CreateMessageReaderAndWriter())
+            {
+                rw.Send(action, parameters ?? new List<string>(), 0);
+                rw.Receive(MessageConstant.getResponseAction(action), ref content, 10000);
+            }
+            return content ?? new List<PropItem>();
+        }
+    }
+}
