@@ -26,18 +26,16 @@ namespace evritra.mivenor.service.framework.smartdevice
         public Result OverallResult { get; set; }
     }
 
-    /// <summary>The files a recipe flashes, by kind.</summary>
-    public class RecipeResources
+    /// <summary>The files a recipe flashes, by kind, and the run's other settings.</summary>
+    public class RecipeResources : Dictionary<string, string>
     {
         public const string Rom = "Rom";
         public const string TooL = "Tool";
         public const string CountryCode = "CountryCode";
 
-        public Dictionary<string, string> Resources { get; } = new Dictionary<string, string>();
-
         public void AddResource(string kind, string uri)
         {
-            Resources[kind] = uri;
+            this[kind] = uri;
         }
     }
 
@@ -48,7 +46,7 @@ namespace evritra.mivenor.service.framework.smartdevice
         /// name (stopping with CANCELLATION when the monitor refuses them), each recipe step as Information
         /// and Progress, then Finish with the device's result. True when the run succeeded.
         /// </summary>
-        public bool Run(UseCase useCase, DeviceEx device, string recipe, RecipeResources resources, Func<RecipeMessageType, object, bool> monitor, bool wait)
+        public bool Run(UseCase useCase, DeviceEx device, string recipe, RecipeResources resources, Func<RecipeMessageType, object, bool> monitor, bool wait = true)
         {
             SortedList<string, string> vars = new SortedList<string, string>(Ask(device, "getFastbootVars").ToDictionary(p => p.Key, p => p.Value));
             if (useCase == UseCase.SimpleDetect)
@@ -74,7 +72,7 @@ namespace evritra.mivenor.service.framework.smartdevice
                 monitor(RecipeMessageType.Information, new RecipeMessage { Message = steps[i] });
                 monitor(RecipeMessageType.Progress, new RecipeMessage { Progress = (i + 1) * 90.0 / steps.Count });
             }
-            string answer = Ask(device, "flash", resources?.Resources.Values.ToList()).FirstOrDefault()?.Value;
+            string answer = Ask(device, "flash", resources?.Values.ToList()).FirstOrDefault()?.Value;
             Result result = answer == "SUCCESS" ? Result.SUCCESS : Result.FAILED;
             monitor(RecipeMessageType.Progress, new RecipeMessage { Progress = 100, OverallResult = result });
             monitor(RecipeMessageType.Finish, new RecipeMessage { OverallResult = result, Message = result == Result.SUCCESS ? "The device was rescued." : "The device could not be rescued." });

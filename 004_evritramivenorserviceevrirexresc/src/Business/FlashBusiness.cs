@@ -3,8 +3,6 @@ using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Linq;
 using evritra.mivenor.service.common.webservices.Content;
-using evritra.mivenor.service.common.webservices.Services;
-using evritra.mivenor.service.evrirex.flash.common;
 using evritra.mivenor.service.evrirex.hostproxy;
 using evritra.mivenor.service.evrirex.rescue.Entity.Contract;
 using evritra.mivenor.service.evrirex.rescue.manager;
@@ -12,7 +10,7 @@ using evritra.mivenor.service.framework.services.Device;
 using evritra.mivenor.service.framework.smartdevice;
 using Newtonsoft.Json.Linq;
 
-namespace evritra.mivenor.service.evrirex.rescue.service
+namespace evritra.mivenor.service.evrirex.flash.common
 {
     /// <summary>The ROM matched for a device read in fastboot, and the parameters it was asked with.</summary>
     public class AutoMatchResource
@@ -77,7 +75,7 @@ namespace evritra.mivenor.service.evrirex.rescue.service
             {
                 return null;
             }
-            JToken names = new Services().Request(StaticResource.WebAPI.RESUCE_AUTOMATCH_GETPARAMS_MAPPING, new JObject { { "modelName", modelName } });
+            JToken names = new evritra.mivenor.service.common.webservices.Services.Services().Request(StaticResource.WebAPI.RESUCE_AUTOMATCH_GETPARAMS_MAPPING, new JObject { { "modelName", modelName } });
             ResourceRequestModel request = new ResourceRequestModel { modelName = modelName };
             Dictionary<string, string> aparams = new Dictionary<string, string>();
             foreach (string name in names?["params"]?.Values<string>() ?? Enumerable.Empty<string>())
@@ -93,6 +91,10 @@ namespace evritra.mivenor.service.evrirex.rescue.service
         }
     }
 
+}
+
+namespace evritra.mivenor.service.evrirex.rescue.service
+{
     /// <summary>Tips the flashing posts while it runs, handed to whoever listens.</summary>
     public class MessageQueue
     {

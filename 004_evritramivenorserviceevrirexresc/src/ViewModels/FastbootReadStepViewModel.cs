@@ -64,7 +64,7 @@ namespace evritra.mivenor.service.evrirex.rescue.ViewModels
                 HostProxy.CurrentDispatcher?.Invoke(() =>
                 {
                     _ResourceMatchingStepViewModel.RomLoadingVisibility = System.Windows.Visibility.Collapsed;
-                    if (message.OverallResult != Result.Success)
+                    if (message.OverallResult != Result.SUCCESS)
                         _ResourceMatchingStepViewModel.DeviceModelStepViewModel.ComboBoxSelectedValue = null;
                 });
             }
