@@ -3,7 +3,6 @@ using evritra.mivenor.service.common.utilities;
 using evritra.mivenor.service.common.webservices;
 using static evritra.mivenor.service.common.webservices.Content.StaticResource;
 using evritra.mivenor.service.common.webservices.Services;
-using evritra.mivenor.service.framework.download.DownloadEngine;
 using evritra.mivenor.service.framework.lang;
 using evritra.mivenor.service.framework.smartdevice;
 using evritra.mivenor.service.evrirex.flash.common;

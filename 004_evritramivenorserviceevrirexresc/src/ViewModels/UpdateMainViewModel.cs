@@ -4,7 +4,6 @@ using evritra.mivenor.service.common.webservices;
 using evritra.mivenor.service.framework.download;
 using evritra.mivenor.service.framework.lang;
 using evritra.mivenor.service.framework.services.Device;
-using evritra.mivenor.service.framework.services.Device.Communication.Event;
 using evritra.mivenor.service.framework.smartdevice;
 using evritra.mivenor.service.evrirex.flash.common;
 using evritra.mivenor.service.evrirex.hostproxy;
