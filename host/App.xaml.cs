@@ -3,9 +3,12 @@ using System.Net.Sockets;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Interop;
+using evritra.mivenor.service.evrirex.flash.UserViewContext;
+using evritra.mivenor.service.evrirex.flash.common;
 using evritra.mivenor.service.evrirex.flash.UserControls.Windows;
 using evritra.mivenor.service.evrirex.hostproxy;
 using evritra.mivenor.service.evrirex.phoneManager.OneKeyClone.View;
+using evritra.mivenor.service.evrirex.rescue;
 using evritra.mivenor.service.framework.services;
 
 namespace HostExample
@@ -14,17 +17,28 @@ namespace HostExample
     /// A short example of the host's part, not the real host program: it hands the plug-ins the
     /// dispatcher, its main window, the texts and the phones of the device stand-in, and opens their windows.
     /// </summary>
-    public partial class App : Application, IHost
+    public partial class App : Application, IHost, IHostOperationService, IHostNavigation
     {
         private Window mainWindow;
+        private Plugin rescue;
+        private Window rescueWindow;
 
         public IntPtr HostMainWindowHandle => new WindowInteropHelper(mainWindow).Handle;
+
+        public string CurrentPluginID => Plugin.Category;
+
+        /// <summary>The example has no download panel: the rescue view shows its own progress.</summary>
+        public void ShowDownloadPanel()
+        {
+        }
 
         protected override void OnStartup(StartupEventArgs e)
         {
             base.OnStartup(e);
             HostProxy.CurrentDispatcher = Dispatcher;
             HostProxy.Host = this;
+            HostProxy.HostOperationService = this;
+            HostProxy.HostNavigation = this;
             HostProxy.deviceManager = new DeviceManager();
             try
             {
@@ -35,12 +49,45 @@ namespace HostExample
                 // No device stand-in running: no phones.
             }
 
+            FlashContext context = FlashContext.SingleInstance;
+            context.Host = this;
+            context.CurrentDispatcher = Dispatcher;
+            context.DeviceManager = HostProxy.deviceManager;
+            context.DownloadManager = new DownloadManager();
+            context.LanuageService = HostProxy.LanguageService;
+            Context.Switched += view =>
+            {
+                if (view == ViewType.MANUAL_SELECT)
+                    ShowRescue();
+            };
+
             StackPanel buttons = new StackPanel { Margin = new Thickness(16) };
             mainWindow = new Window { Title = "Host example", Width = 900, Height = 640, Content = buttons };
             AddButton(buttons, "Rescue preparation", () => new RescuePreparation { Owner = mainWindow }.ShowDialog());
+            AddButton(buttons, "Rescue", ShowRescue);
             AddButton(buttons, "One-key clone", () => new CloneWindow { Owner = mainWindow }.Show());
             MainWindow = mainWindow;
+            ShutdownMode = ShutdownMode.OnMainWindowClose;
             mainWindow.Show();
+        }
+
+        /// <summary>Loads the rescue plug-in once and shows its control in a window of its own.</summary>
+        private void ShowRescue()
+        {
+            if (rescue == null)
+            {
+                rescue = new Plugin(FlashContext.SingleInstance);
+                rescue.Init();
+                rescueWindow = new Window { Title = "Rescue", Owner = mainWindow, Width = 1000, Height = 700, Content = rescue.CreateControl() };
+                rescueWindow.Closing += (s, e) =>
+                {
+                    // Kept for the next time; not hidden while a rescue runs.
+                    e.Cancel = true;
+                    if (!rescue.IsExecuteWork())
+                        rescueWindow.Hide();
+                };
+            }
+            rescueWindow.Show();
         }
 
         private static void AddButton(Panel panel, string text, Action click)
