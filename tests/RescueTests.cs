@@ -11,8 +11,11 @@ using evritra.mivenor.service.evrirex.rescue.Entity;
 using evritra.mivenor.service.evrirex.rescue.Entity.Contract;
 using evritra.mivenor.service.evrirex.rescue.manager;
 using evritra.mivenor.service.evrirex.rescue.Unity;
+using evritra.mivenor.service.evrirex.flash.common;
 using evritra.mivenor.service.evrirex.hostproxy;
 using evritra.mivenor.service.framework.download.DownloadUnity;
+using evritra.mivenor.service.framework.services;
+using evritra.mivenor.service.framework.services.Device;
 using evritra.mivenor.service.framework.services.Model;
 using Xunit;
 
@@ -78,18 +81,20 @@ namespace Tests
         [Fact]
         public void UnzipsDownloadedRomWith7z()
         {
-            var rom = Matched("3G");
-            Download(rom);
-            string folder = Path.Combine(Configurations.SaveRomPath, "XT1001_CN_3G");
-            if (Directory.Exists(folder)) Directory.Delete(folder, true);
-
             // The success event looks up the flash file through CommonHelper, whose WPF-typed
             // member Mono cannot load: here the unzip's own progress shows its end.
-            var unzip = new BrickFlashUnZip();
-            unzip.UnZip(rom);
-            for (int i = 0; i < 100 && unzip.UnZipPercent < 100; i++) Thread.Sleep(100);
-            Assert.Equal(100, unzip.UnZipPercent);
-            Assert.Equal("system image 3G", File.ReadAllText(Path.Combine(folder, "system.img")));
+            foreach (string memory in new[] { "3G", "4G" })
+            {
+                var rom = Matched(memory);
+                Download(rom);
+                string folder = Path.Combine(Configurations.SaveRomPath, "XT1001_CN_" + memory);
+                if (Directory.Exists(folder)) Directory.Delete(folder, true);
+                var unzip = new BrickFlashUnZip();
+                unzip.UnZip(rom);
+                for (int i = 0; i < 100 && unzip.UnZipPercent < 100; i++) Thread.Sleep(100);
+                Assert.Equal(100, unzip.UnZipPercent);
+                Assert.Equal("system image " + memory, File.ReadAllText(Path.Combine(folder, "system.img")));
+            }
 
             var missing = new BrickFlashUnZip();
             UnZipStatusEventArgs status = null;
@@ -129,6 +134,20 @@ namespace Tests
 
             var failed = Flash(mbn + ".missing");
             Assert.Equal(new[] { BrickFlashStatus.ConfigInvalid, BrickFlashStatus.DownloadFailed, BrickFlashStatus.DownloadErrorCode, BrickFlashStatus.DownloadFinish }, failed.Select(r => r.BrickFlashStatus).ToArray());
+        }
+
+        [Fact]
+        public void ReadsDevicesInFastbootAndMatchesTheirRoms()
+        {
+            var devices = new DeviceManager();
+            devices.Refresh();
+            var business = new FlashBusiness();
+
+            var matched = business.Match(devices.ConntectedDevices.Single(d => d.Identifer == "ZY22K1L2M3"));
+            Assert.Equal("XT1001_CN_3G.zip", matched.resource.RomResource.Name);
+            Assert.Equal("3G", matched.aparams["memory"]);
+            Assert.Equal("HW03", business.Match(devices.ConntectedDevices.Single(d => d.Identifer == "ZY22N4P5Q6")).resource.HWCode);
+            Assert.Null(business.Match(devices.ConntectedDevices.First(d => d.ConnectType == ConnectType.ADB)));
         }
 
         [Fact]
