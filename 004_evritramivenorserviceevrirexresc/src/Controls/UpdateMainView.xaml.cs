@@ -16,6 +16,19 @@ namespace evritra.mivenor.service.evrirex.rescue.Controls
             InitializeComponent();
         }
 
+        /// <summary>A step's choice goes to its view model's selection command.</summary>
+        private void Step_SelectionChanged(object sender, SelectionChangedEventArgs e)
+        {
+            ComboBox combo = (ComboBox)sender;
+            ((evritra.themes.generic.ViewModels.LComboBoxViewModel)combo.DataContext).SelectionChangedCommand.Execute(combo.SelectedItem);
+        }
+
+        /// <summary>A step's tips popup follows the window when it moves.</summary>
+        private void TipsPopup_Initialized(object sender, System.EventArgs e)
+        {
+            new AutoRepositionPopupBehavior().Attach((System.Windows.Controls.Primitives.Popup)sender);
+        }
+
         private void btnGoUpdate_Click(object sender, RoutedEventArgs e)
         {
             // The member names Method and Parameter are read dynamically by the receiver, so a
