@@ -2,7 +2,6 @@ using System;
 using System.Collections.Concurrent;
 using System.IO;
 using System.Net;
-using System.Security.Cryptography;
 using System.Threading;
 using System.Threading.Tasks;
 using evritra.mivenor.service.common.log;
@@ -111,7 +110,7 @@ namespace evritra.mivenor.service.framework.download.DownloadControllerImpl
                 }
             }
             Report(info, DownloadStatus.CheckMd5File);
-            if (!string.IsNullOrEmpty(info.downloadMD5) && !info.downloadMD5.Equals(Md5(temp), StringComparison.OrdinalIgnoreCase))
+            if (!string.IsNullOrEmpty(info.downloadMD5) && !info.downloadMD5.Equals(evritra.mivenor.service.common.utilities.GlobalFun.GetMd5Hash(temp), StringComparison.OrdinalIgnoreCase))
             {
                 File.Delete(temp);
                 Report(info, DownloadStatus.Error);
@@ -121,15 +120,6 @@ namespace evritra.mivenor.service.framework.download.DownloadControllerImpl
             File.Delete(final);
             File.Move(temp, final);
             Report(info, DownloadStatus.Complete);
-        }
-
-        private static string Md5(string file)
-        {
-            using (MD5 md5 = MD5.Create())
-            using (FileStream stream = File.OpenRead(file))
-            {
-                return BitConverter.ToString(md5.ComputeHash(stream)).Replace("-", string.Empty);
-            }
         }
 
         public override void Stop(AbstractDownloadInfo info)
