@@ -12,11 +12,9 @@ using evritra.mivenor.service.evrirex.rescue.Entity.Contract;
 using evritra.mivenor.service.evrirex.rescue.manager;
 using evritra.mivenor.service.evrirex.rescue.Unity;
 using evritra.mivenor.service.evrirex.flash.common;
-using evritra.mivenor.service.evrirex.hostproxy;
 using evritra.mivenor.service.framework.download.DownloadUnity;
 using evritra.mivenor.service.framework.services;
 using evritra.mivenor.service.framework.services.Device;
-using evritra.mivenor.service.framework.services.Model;
 using Xunit;
 
 namespace Tests
@@ -24,11 +22,6 @@ namespace Tests
     [Collection("stubs")]
     public class RescueTests
     {
-        public RescueTests()
-        {
-            HostProxy.User.user = new UserInfo { UserId = "7", UserName = "tester" };
-        }
-
         /// <summary>The ROM the service matches for the XT1001 with this memory, to go into the ROM folder.</summary>
         private static RomEntity Matched(string memory)
         {

@@ -8,7 +8,7 @@ using Xunit;
 
 namespace Tests
 {
-    /// <summary>Starts the stand-ins of stubs/ that the tests talk to, once for all tests.</summary>
+    /// <summary>Starts the stand-ins of stubs/ that the tests talk to, once for all tests, and signs a user in.</summary>
     public class StubServers : IDisposable
     {
         public static readonly string StubsDir = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "..", "..", "..", "..", "stubs"));
@@ -19,6 +19,7 @@ namespace Tests
         {
             webService = Start("webservice.py", 18321);
             devices = Start("device.py", 18323);
+            evritra.mivenor.service.evrirex.hostproxy.HostProxy.User.user = new evritra.mivenor.service.framework.services.Model.UserInfo { UserId = "7", UserName = "tester" };
         }
 
         public static Process Start(string script, int port)

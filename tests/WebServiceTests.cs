@@ -1,10 +1,8 @@
 using System.Collections.Generic;
 using System.Linq;
 using System.Text;
-using evritra.mivenor.service.evrirex.hostproxy;
 using evritra.mivenor.service.evrirex.rescue.Entity.Contract;
 using evritra.mivenor.service.evrirex.rescue.manager;
-using evritra.mivenor.service.framework.services.Model;
 using Xunit;
 
 namespace Tests
@@ -13,11 +11,6 @@ namespace Tests
     public class WebServiceTests
     {
         private readonly ResourceManager manager = ResourceManager.SingleInstance;
-
-        public WebServiceTests()
-        {
-            HostProxy.User.user = new UserInfo { UserId = "7", UserName = "tester" };
-        }
 
         [Fact]
         public void ListsBrandsOfCategoryAndPairs()
