@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using System.Net.Sockets;
 using System.Windows;
 using System.Windows.Controls;
@@ -8,8 +9,13 @@ using evritra.mivenor.service.evrirex.flash.common;
 using evritra.mivenor.service.evrirex.flash.UserControls.Windows;
 using evritra.mivenor.service.evrirex.hostproxy;
 using evritra.mivenor.service.evrirex.phoneManager.OneKeyClone.View;
+using evritra.mivenor.service.common.utilities;
 using evritra.mivenor.service.evrirex.rescue;
+using evritra.mivenor.service.evrirex.rescue.Business;
+using evritra.mivenor.service.evrirex.rescue.Entity.Contract;
+using evritra.mivenor.service.evrirex.rescue.manager;
 using evritra.mivenor.service.framework.services;
+using evritra.mivenor.service.framework.services.Model;
 
 namespace HostExample
 {
@@ -25,7 +31,8 @@ namespace HostExample
 
         public IntPtr HostMainWindowHandle => new WindowInteropHelper(mainWindow).Handle;
 
-        public string CurrentPluginID => Plugin.Category;
+        /// <summary>The rescue plug-in's id, which its view compares before it shows its pickers.</summary>
+        public string CurrentPluginID => "8ab04aa975e34f1ca4f9dc3a81374e2c";
 
         /// <summary>The example has no download panel: the rescue view shows its own progress.</summary>
         public void ShowDownloadPanel()
@@ -40,6 +47,8 @@ namespace HostExample
             HostProxy.HostOperationService = this;
             HostProxy.HostNavigation = this;
             HostProxy.deviceManager = new DeviceManager();
+            // The host's sign-in, here a stand-in: the user named in the settings.
+            HostProxy.User.user = new UserInfo { UserName = Configurations.GetSetting("HostUserName") };
             try
             {
                 HostProxy.deviceManager.Refresh();
@@ -55,6 +64,23 @@ namespace HostExample
             context.DeviceManager = HostProxy.deviceManager;
             context.DownloadManager = new DownloadManager();
             context.LanuageService = HostProxy.LanguageService;
+            context.PluginCallbackAction = (name, data) =>
+            {
+                if (name == "MAIN")
+                {
+                    // Back to the host's main view, where the phone is connected.
+                    rescueWindow?.Hide();
+                    mainWindow.Activate();
+                }
+                else if (name == "AUTO_MATCH" && data is AutoMatchResource match)
+                    MessageBox.Show(mainWindow, "Matched " + match.resource.ModelName + ": " + match.resource.RomResource?.Name);
+            };
+            context.TutorialClickAction = name =>
+            {
+                HelpPromptResponseListModel help = ResourceManager.SingleInstance.GetHelp(name);
+                MessageBox.Show(mainWindow, help == null ? "No help for " + name : string.Join(Environment.NewLine, help.Prompts.Select(p => p.Title + ": " + p.Content)));
+            };
+            context.FrameCallback = (id, data) => MessageBox.Show(mainWindow, "The host would change to the view " + ((System.Collections.Generic.IDictionary<string, object>)data)["Parameter"]);
             Context.Switched += view =>
             {
                 if (view == ViewType.MANUAL_SELECT)

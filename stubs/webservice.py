@@ -53,7 +53,8 @@ def match_resources(model, params):
 
 def answer(path, req):
     if path == "/rescue/categorybrand":
-        return [{"category": c["category"], "brand": b["Key"]} for c in DATA["categories"] for b in c["brands"]]
+        return [{"category": c["category"], "brandName": b["Value"], "brandId": b["Id"], "brandKey": b["Key"]}
+                for c in DATA["categories"] for b in c["brands"]]
     if path == "/rescue/brands":
         return next((c["brands"] for c in DATA["categories"] if c["category"] == req.get("category")), None)
     if path == "/rescue/modellist":

@@ -1,6 +1,7 @@
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Linq;
-using System.Text;
+using evritra.mivenor.service.evrirex.rescue.Business;
 using evritra.mivenor.service.evrirex.rescue.Entity.Contract;
 using evritra.mivenor.service.evrirex.rescue.manager;
 using Xunit;
@@ -16,7 +17,9 @@ namespace Tests
         public void ListsBrandsOfCategoryAndPairs()
         {
             Assert.Equal(new[] { "Evritra", "Pritatro" }, manager.GetAllBrands("phone").Select(b => b.Value));
-            Assert.Contains("\"tablet\"", manager.GetCategoryBrands().ToString());
+            // The rescue view keys each pair "brandId-brandKey-category" and splits it again.
+            var pairs = ((Newtonsoft.Json.Linq.JArray)manager.GetCategoryBrands()).Select(j => j.Value<string>("brandId") + "-" + j.Value<string>("brandKey") + "-" + j.Value<string>("category"));
+            Assert.Equal(new[] { "11-evritra-phone", "12-pritatro-phone", "11-evritra-tablet" }, pairs);
             Assert.Null(manager.GetAllBrands("watch"));
         }
 
@@ -59,10 +62,13 @@ namespace Tests
         [Fact]
         public void FetchesStepTipsAndHelp()
         {
-            var tips = manager.GetStepTips("XT1001").Single();
-            Assert.Contains("power and volume", Encoding.UTF8.GetString(System.Convert.FromBase64String(tips.TipsContent)));
-            Assert.Equal(2, manager.GetStepTips().Count);
-            Assert.Equal("Phone not found", manager.GetHelp("rescue").Prompts[0].Title);
+            // The steps ask their tips by their key: the model step's, or the parameter's name.
+            var tips = new BlockingCollection<StepTipsResponseModel>();
+            Assert.Null(StepTipsResource.SingleInstance.BeginLoad("memory", (key, model) => tips.Add(model)));
+            Assert.Contains("About phone", tips.Take().TipsContent);
+            Assert.Equal("model tips", manager.GetStepTips("modelName").Single().TipsTitle);
+            Assert.Equal(3, manager.GetStepTips().Count);
+            Assert.Equal("Phone not found", manager.GetHelp("manual").Prompts[0].Title);
         }
 
         [Fact]

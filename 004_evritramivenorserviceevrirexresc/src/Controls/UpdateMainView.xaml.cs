@@ -14,6 +14,8 @@ namespace evritra.mivenor.service.evrirex.rescue.Controls
         public UpdateMainView()
         {
             InitializeComponent();
+            // The view model loads its categories (and picks the first) when the view is shown.
+            Loaded += (s, e) => ((evritra.themes.generic.ViewModels.ViewModelBase)DataContext).LoadData(null);
         }
 
         /// <summary>A step's choice goes to its view model's selection command.</summary>

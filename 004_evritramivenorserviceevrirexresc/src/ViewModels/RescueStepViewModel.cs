@@ -57,8 +57,30 @@ namespace evritra.mivenor.service.evrirex.rescue.ViewModels
             set { stepComboBoxItemSource = value; OnPropertyChanged("StepComboBoxItemSource"); }
         }
 
-        /// <summary>The step that comes after this one; LastStep the one before.</summary>
-        public RescueStepViewModel NextStep { get; set; }
+        private RescueStepViewModel nextStep;
+
+        /// <summary>
+        /// The step that comes after this one; LastStep the one before. Setting it hands this
+        /// step's matches to the next step and its unmatches on down the chain.
+        /// </summary>
+        public RescueStepViewModel NextStep
+        {
+            get { return nextStep; }
+            set
+            {
+                if (nextStep != null)
+                {
+                    ConditionMatched -= nextStep.PrevStepMatchedHandler;
+                    ConditionUnmatched -= nextStep.OnConditionUnMatched;
+                }
+                nextStep = value;
+                if (value != null)
+                {
+                    ConditionMatched += value.PrevStepMatchedHandler;
+                    ConditionUnmatched += value.OnConditionUnMatched;
+                }
+            }
+        }
 
         public RescueStepViewModel LastStep { get; set; }
 
