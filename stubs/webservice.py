@@ -3,7 +3,8 @@
 
 Answers each endpoint from webservice_data.json by filtering on the request, as {code, desc, data};
 records what the sync and upload calls send (GET /records lists them) and serves the ROM files
-(built from the data file as zips) with Range support under /files/.
+(built from the data file as zips, marked for unzipping where the data file says) with Range and
+HEAD support under /files/.
 Usage: python3 webservice.py [port]   (default 18321, on 127.0.0.1)
 """
 import base64, hashlib, io, json, os, sys, threading, zipfile
@@ -24,10 +25,11 @@ LOCK = threading.Lock()
 EMPTY = (None, "", "-1", "Lack")
 
 
-def file_resource(name, kind):
+def file_resource(name, kind, unzip=False):
     if not name:
         return None
-    return {"Name": name, "URI": BASE + "/files/" + name, "MD5": hashlib.md5(FILES[name]).hexdigest(), "Type": kind}
+    return {"Name": name, "URI": BASE + "/files/" + name, "MD5": hashlib.md5(FILES[name]).hexdigest(), "Type": kind,
+            "UnZip": unzip}
 
 
 def product(model):
@@ -47,7 +49,7 @@ def match_resources(model, params):
                 "ParamValues": sorted({f["params"][key] for f in fits if key in f["params"]})}
     r = fits[0]
     return {"Brand": r["Brand"], "ModelName": r["modelName"], "HWCode": r["HWCode"],
-            "RecipeResource": product(r["modelName"])["Recipe"], "RomResource": file_resource(r["rom"], "ROM"),
+            "RecipeResource": product(r["modelName"])["Recipe"], "RomResource": file_resource(r["rom"], "ROM", r.get("unzip", False)),
             "ToolResource": file_resource(r.get("tool"), "TOOL"), "IconResource": None, "CountryCode": None}
 
 
@@ -118,6 +120,12 @@ class Handler(BaseHTTPRequestHandler):
             return self.send(206, data[start:], "application/octet-stream",
                              [("Content-Range", "bytes %d-%d/%d" % (start, len(data) - 1, len(data)))])
         self.send(200, data, "application/octet-stream")
+
+    def do_HEAD(self):
+        data = FILES.get(self.path[len("/files/"):]) if self.path.startswith("/files/") else None
+        self.send_response(404 if data is None else 200)
+        self.send_header("Content-Length", str(len(data or b"")))
+        self.end_headers()
 
     def do_POST(self):
         raw = self.rfile.read(int(self.headers.get("Content-Length", 0)))

@@ -44,7 +44,7 @@ namespace evritra.mivenor.service.evrirex.rescue.ViewModels
             MessageBoxHelper.Instance.Message = Messagebox.Instance;
             // Results arrive through ResultMonitor, possibly off the UI thread, so UI changes
             // there go through the dispatcher.
-            runner.Run(UseCase.SimpleDetect, FlashContext.SingleInstance.DeviceManager.MasterDevice, recipe, null, ResultMonitor, true);
+            runner.Run(UseCase.SimpleDetect, FlashContext.SingleInstance.DeviceManager.CurrentDevice, recipe, null, ResultMonitor, true);
         }
 
         private bool ResultMonitor(RecipeMessageType messageType, object content)
@@ -58,8 +58,8 @@ namespace evritra.mivenor.service.evrirex.rescue.ViewModels
             else if (RecipeMessageType.Done == messageType)
             {
                 // On Done the device is released for other tasks, whatever the result.
-                if (FlashContext.SingleInstance.DeviceManager.MasterDevice != null)
-                    FlashContext.SingleInstance.DeviceManager.MasterDevice.IsLockedForBusiness = false;
+                if (FlashContext.SingleInstance.DeviceManager.CurrentDevice != null)
+                    FlashContext.SingleInstance.DeviceManager.CurrentDevice.IsLockedForBusiness = false;
                 HostProxy.CurrentDispatcher?.Invoke(() =>
                 {
                     _ResourceMatchingStepViewModel.RomLoadingVisibility = System.Windows.Visibility.Collapsed;

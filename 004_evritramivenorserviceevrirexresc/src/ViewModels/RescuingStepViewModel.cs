@@ -165,8 +165,8 @@ namespace evritra.mivenor.service.evrirex.rescue.ViewModels
                 // Finish and Fail both release the device lock and the rescue flag before the UI
                 // goes back to its initial state.
                 FlashContext.SingleInstance.IsExecuteRescueWork = false;
-                if (FlashContext.SingleInstance.DeviceManager.MasterDevice != null)
-                    FlashContext.SingleInstance.DeviceManager.MasterDevice.IsLockedForBusiness = false;
+                if (FlashContext.SingleInstance.DeviceManager.CurrentDevice != null)
+                    FlashContext.SingleInstance.DeviceManager.CurrentDevice.IsLockedForBusiness = false;
                 m_mainViewModel.RescueTipsVisibility = false;
                 m_mainViewModel.IsEnabled = true;
                 // DANGEROUS is set by both FAILE and SOFTBRIKE, and NORMAL only by SUCCESS. With
@@ -264,7 +264,7 @@ namespace evritra.mivenor.service.evrirex.rescue.ViewModels
                     _hostStep.ProductStepViewModel.RegisterDeviceAsync();
                     // Run receives ResultMonitor as its message callback. All progress, model
                     // checks and the final result reach this class through it.
-                    bool success = runner.Run(UseCase.FLASH, FlashContext.SingleInstance.DeviceManager.MasterDevice, _Resources.RecipeResource, resources, ResultMonitor);
+                    bool success = runner.Run(UseCase.FLASH, FlashContext.SingleInstance.DeviceManager.CurrentDevice, _Resources.RecipeResource, resources, ResultMonitor);
                     if (!success)
                     {
                         // If the run cannot be started, everything set since the consent dialog is

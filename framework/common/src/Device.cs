@@ -62,6 +62,9 @@ namespace evritra.mivenor.service.framework.services
         public IList<DeviceEx> ConntectedDevices { get; private set; } = new List<DeviceEx>();
         public DeviceEx MasterDevice { get; set; }
 
+        /// <summary>The phone the flash engine works on (the engine sets it when it finds the phone itself).</summary>
+        public DeviceEx CurrentDevice { get; set; }
+
         public void Refresh()
         {
             string[] server = Configurations.GetSetting("DeviceServer").Split(':');

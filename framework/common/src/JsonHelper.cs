@@ -29,6 +29,7 @@ namespace evritra.mivenor.service.common.utilities
 
         public static void SerializeObject2File(string path, object value)
         {
+            Directory.CreateDirectory(Path.GetDirectoryName(Path.GetFullPath(path)));
             File.WriteAllText(path, SerializeObject2Json(value));
         }
 
