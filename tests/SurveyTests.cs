@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System.Diagnostics;
+using System.Linq;
 using UninstallSurvey;
 using Xunit;
 
@@ -7,6 +8,17 @@ namespace Tests
 {
     public class SurveyTests
     {
+        [Fact]
+        public void StartupWindowIsWhereAppLooksForIt()
+        {
+            // App.xaml's StartupUri "SurveyWindowV2.xaml" resolves against the application's root.
+            var assembly = typeof(CommonBLL).Assembly;
+            using (var reader = new System.Resources.ResourceReader(assembly.GetManifestResourceStream("UninstallSurvey.g.resources")))
+            {
+                Assert.Contains("surveywindowv2.baml", reader.Cast<System.Collections.DictionaryEntry>().Select(e => (string)e.Key));
+            }
+        }
+
         [Fact]
         public void LoadsQuestionsAndPostsAnswers()
         {
