@@ -10,6 +10,7 @@ using evritra.mivenor.service.evrirex.flash.UserControls.Windows;
 using evritra.mivenor.service.evrirex.hostproxy;
 using evritra.mivenor.service.evrirex.phoneManager.OneKeyClone.View;
 using evritra.mivenor.service.common.utilities;
+using evritra.mivenor.service.evrirex.common.ObtainUserConsent;
 using evritra.mivenor.service.evrirex.rescue;
 using evritra.mivenor.service.evrirex.rescue.Business;
 using evritra.mivenor.service.evrirex.rescue.Entity.Contract;
@@ -92,6 +93,7 @@ namespace HostExample
             AddButton(buttons, "Rescue preparation", () => new RescuePreparation { Owner = mainWindow }.ShowDialog());
             AddButton(buttons, "Rescue", ShowRescue);
             AddButton(buttons, "One-key clone", () => new CloneWindow { Owner = mainWindow }.Show());
+            AddButton(buttons, "Backup consent", CheckBackupConsent);
             MainWindow = mainWindow;
             ShutdownMode = ShutdownMode.OnMainWindowClose;
             mainWindow.Show();
@@ -114,6 +116,17 @@ namespace HostExample
                 };
             }
             rescueWindow.Show();
+        }
+
+        /// <summary>Asks the master phone for backup consent and shows what the check answers.</summary>
+        private void CheckBackupConsent()
+        {
+            if (HostProxy.deviceManager.MasterDevice == null)
+            {
+                MessageBox.Show(mainWindow, "No phone is connected.");
+                return;
+            }
+            new BackupObtainUserConsent().Check(allowed => Dispatcher.Invoke(() => MessageBox.Show(mainWindow, "Backup consent: " + (allowed ? "allowed" : "denied"))));
         }
 
         private static void AddButton(Panel panel, string text, Action click)

@@ -118,12 +118,11 @@ namespace evritra.mivenor.service.evrirex.common.ObtainUserConsent
 
                             OkWindowModel model = new OkWindowModel();
                             var win = model.CreateWindow(
-                                HostProxy.Host.HostMainWindowHandle,
                                 windowsTitle,
                                 okButtonDesc,
                                 title,
                                 null,
-                                true);
+                                5);
                             HostProxy.HostMaskLayerWrapper.New(win, true, false, WindowStartupLocation.CenterOwner, CloseMaskOperation.ButtonClick)
                                 .ProcessWithMask(() =>
                                 {

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Windows;
+using System.Windows.Controls.Primitives;
 
 namespace evritra.themes.generic.Component
 {
@@ -29,6 +30,11 @@ namespace evritra.themes.generic.Component
         {
             Window win = new Window { Content = view, SizeToContent = SizeToContent.WidthAndHeight, WindowStyle = WindowStyle.None, ResizeMode = ResizeMode.NoResize };
             shownViews[view] = win;
+            if (closeMaskOperation == CloseMaskOperation.ButtonClick)
+            {
+                // A button of the view (its close button) takes the view and its mask away.
+                win.AddHandler(ButtonBase.ClickEvent, new RoutedEventHandler((s, e) => Close(view)));
+            }
             New(win, showMask, true, WindowStartupLocation.CenterOwner, closeMaskOperation).ProcessWithMask(() => win.Show());
         }
 

@@ -3,6 +3,7 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Interop;
 using System.Windows.Media;
+using System.Windows.Threading;
 using evritra.themes.generic.ViewModels;
 
 namespace evritra.themes.generic.ViewModels
@@ -102,6 +103,17 @@ namespace evritra.themes.generic.Controls
         {
             EvritraPopupWindow win = Build(owner, title, content, okText, null, okCallback);
             win.Topmost = topmost;
+            return win;
+        }
+
+        /// <summary>A notice over the host window that closes by itself after the given seconds, or on OK.</summary>
+        public EvritraPopupWindow CreateWindow(string title, string content, string okText, Action okCallback, int closeAfterSeconds)
+        {
+            EvritraPopupWindow win = Build(IntPtr.Zero, title, content, okText, null, okCallback);
+            DispatcherTimer timer = new DispatcherTimer { Interval = TimeSpan.FromSeconds(closeAfterSeconds) };
+            timer.Tick += (s, e) => win.Close();
+            win.Loaded += (s, e) => timer.Start();
+            win.Closed += (s, e) => timer.Stop();
             return win;
         }
     }

@@ -37,6 +37,11 @@ namespace evritra.mivenor.service.evrirex.phoneManager.OneKeyClone.View
             {
                 return;
             }
+            // Leaving the device selection needs both a source and a target.
+            if (this.selectView.Visibility == Visibility.Visible && !this.selectView.GetCanProcessNext())
+            {
+                return;
+            }
             this.ShowView(uri);
             if (uri == this.cpyView.Name)
             {
@@ -57,6 +62,7 @@ namespace evritra.mivenor.service.evrirex.phoneManager.OneKeyClone.View
 
         private void OnWndMove(object sender, MouseButtonEventArgs e)
         {
+            this.DragMove();
         }
     }
 }
