@@ -62,7 +62,7 @@ namespace evritra.mivenor.service.evrirex.rescue
 
         public override bool IsExecuteWork()
         {
-            return CommonHelper.IsExecuteWork || FlashContext.SingleInstance.IsExecuteRescueWork;
+            return FlashContext.SingleInstance.IsExecuteRescueWork;
         }
     }
 }
