@@ -83,6 +83,7 @@ namespace evritra.mivenor.service.evrirex.rescue.ViewModels
                 if (FlashCategorys?.Count == 0)
                 {
                     LoadDatasAsync();
+                    LoadingTask.Wait();
                 }
             }).ContinueWith((o) => { return loadbrandcategoryfinished = true; });
 
