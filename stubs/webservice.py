@@ -106,13 +106,16 @@ class Handler(BaseHTTPRequestHandler):
         self.end_headers()
         self.wfile.write(body)
 
+    def requested_file(self):
+        return FILES.get(self.path[len("/files/"):]) if self.path.startswith("/files/") else None
+
     def do_GET(self):
         if self.path == "/records":
             with LOCK:
                 return self.send(200, json.dumps(RECORDS).encode())
         if self.path.startswith("/recipes/") and self.path[len("/recipes/"):] in DATA["recipes"]:
             return self.send(200, json.dumps(DATA["recipes"][self.path[len("/recipes/"):]]).encode())
-        data = FILES.get(self.path[len("/files/"):]) if self.path.startswith("/files/") else None
+        data = self.requested_file()
         if data is None:
             return self.send(404, b"")
         start = int(self.headers.get("Range", "bytes=0-")[6:].split("-")[0] or 0)
@@ -122,7 +125,7 @@ class Handler(BaseHTTPRequestHandler):
         self.send(200, data, "application/octet-stream")
 
     def do_HEAD(self):
-        data = FILES.get(self.path[len("/files/"):]) if self.path.startswith("/files/") else None
+        data = self.requested_file()
         self.send_response(404 if data is None else 200)
         self.send_header("Content-Length", str(len(data or b"")))
         self.end_headers()
