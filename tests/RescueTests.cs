@@ -2,6 +2,7 @@ using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.IO;
+using System.IO.Compression;
 using System.Linq;
 using System.Threading;
 using evritra.mivenor.service.common.utilities;
@@ -94,6 +95,21 @@ namespace Tests
             missing.OnUnZipStatusChanged += (s, e) => status = e;
             missing.UnZip(new RomEntity { downloadFileName = "missing.zip" });
             Assert.Equal(UnZipStatus.UNZIP_GETSIZE_FAILED, status.Status);
+
+            // A damaged archive whose name holds "ok": 7z fails with a CRC error.
+            string damaged = Path.Combine(Configurations.SaveRomPath, "notebook.zip");
+            using (var zip = new ZipArchive(File.Create(damaged), ZipArchiveMode.Create))
+            using (var writer = new StreamWriter(zip.CreateEntry("chapter.txt", CompressionLevel.NoCompression).Open())) writer.Write("chapter one");
+            byte[] bytes = File.ReadAllBytes(damaged);
+            bytes[30 + bytes[26] + bytes[28] + 2] ^= 0xFF;
+            File.WriteAllBytes(damaged, bytes);
+            if (Directory.Exists(Path.ChangeExtension(damaged, null))) Directory.Delete(Path.ChangeExtension(damaged, null), true);
+            var broken = new BrickFlashUnZip();
+            var ended = new BlockingCollection<UnZipStatus>();
+            broken.OnUnZipStatusChanged += (s, e) => ended.Add(e.Status);
+            broken.UnZip(new RomEntity { downloadFileName = "notebook.zip" });
+            Assert.True(ended.TryTake(out UnZipStatus result, 10000));
+            Assert.Equal(UnZipStatus.UNZIP_FAILED, result);
         }
 
         private static List<QDownloaderResult> Flash(string mbn)

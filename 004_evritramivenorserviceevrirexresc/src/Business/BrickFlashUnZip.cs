@@ -107,9 +107,13 @@ namespace evritra.mivenor.service.evrirex.rescue.Business
                 else
                 {
                     BrickFlashCommonHelper.LoggerInstance.Info(string.Format("evritra.mivenor.service.evrirex.rescue.Business.BrickFlashUnZip.UnZip: '{0}' Already Exists", unZipFullPath));
+                    mbnFilePath = string.Empty;
                     GetFlashFile(Directory.CreateDirectory(this.unZipFullPath));
                     BrickFlashCommonHelper.LoggerInstance.Info(string.Format("evritra.mivenor.service.evrirex.rescue.Business.BrickFlashUnZip.UnZip: The QDownloader Need mbn File Is '{0}'", mbnFilePath));
-                    FireUnZipStatusChanged(UnZipStatus.UNZIP_SUCCESS, mbnFilePath);
+                    if (string.IsNullOrEmpty(mbnFilePath))
+                        FireUnZipStatusChanged(UnZipStatus.UNZIP_FAILED, zipPath);
+                    else
+                        FireUnZipStatusChanged(UnZipStatus.UNZIP_SUCCESS, mbnFilePath);
                     return;
                 }
             }
@@ -155,9 +159,13 @@ namespace evritra.mivenor.service.evrirex.rescue.Business
                 {
                     BrickFlashCommonHelper.LoggerInstance.Info(string.Format("evritra.mivenor.service.evrirex.rescue.Business.BrickFlashUnZip.UnZip: Execute Unzip Success For File '{0}'", rom.downloadFileName));
 
+                    mbnFilePath = string.Empty;
                     this.GetFlashFile(Directory.CreateDirectory(this.unZipFullPath));
                     BrickFlashCommonHelper.LoggerInstance.Info(string.Format("evritra.mivenor.service.evrirex.rescue.Business.BrickFlashUnZip.UnZip: The QDownloader Need mbn File Is '{0}'", mbnFilePath));
-                    FireUnZipStatusChanged(UnZipStatus.UNZIP_SUCCESS, mbnFilePath);
+                    if (string.IsNullOrEmpty(mbnFilePath))
+                        FireUnZipStatusChanged(UnZipStatus.UNZIP_FAILED, zipPath);
+                    else
+                        FireUnZipStatusChanged(UnZipStatus.UNZIP_SUCCESS, mbnFilePath);
                 }
 
                 m_timer.Stop();
@@ -276,10 +284,13 @@ namespace evritra.mivenor.service.evrirex.rescue.Business
 
                     unzipProcess.Start();
 
+                    // The error pipe is drained in the background and the output read to its end
+                    // before the wait, so a full pipe cannot block the tool.
+                    unzipProcess.BeginErrorReadLine();
+                    string output = unzipProcess.StandardOutput.ReadToEnd();
                     unzipProcess.WaitForExit();
-                    // Success is judged by the text "ok" in the output, and the output is read
-                    // only after exit.
-                    bool isSuccess = unzipProcess.StandardOutput.ReadToEnd().ToLower().Contains("ok");
+                    // Success is a zero exit code and the text "ok" in the output.
+                    bool isSuccess = unzipProcess.ExitCode == 0 && output.ToLower().Contains("ok");
                     unzipProcess.Close();
                     unzipProcess.Dispose();
 
@@ -315,11 +326,9 @@ namespace evritra.mivenor.service.evrirex.rescue.Business
         /// </summary>
         private void UnZipPercentTimerElapsed(object sender, ElapsedEventArgs e)
         {
-            if (Interlocked.Read(ref readSizeInterlocked) != 0)
-                return;
-
             // Lock
-            Interlocked.Exchange(ref readSizeInterlocked, 1);
+            if (Interlocked.CompareExchange(ref readSizeInterlocked, 1, 0) != 0)
+                return;
             try
             {
                 if (Directory.Exists(unZipFullPath))
@@ -378,8 +387,7 @@ namespace evritra.mivenor.service.evrirex.rescue.Business
             if (!dir.Exists)
                 return;
 
-            // With no configured name the search is skipped and mbnFilePath keeps its previous
-            // value.
+            // With no configured name the search is skipped and mbnFilePath stays empty.
             if (string.IsNullOrEmpty(CommonHelper.MbnFileName))
                 return;
 
