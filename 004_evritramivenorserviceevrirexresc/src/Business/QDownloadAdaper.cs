@@ -21,7 +21,7 @@ namespace evritra.mivenor.service.evrirex.rescue.Business
         private StringBuilder m_contentBuilder;
         /// <summary>
         /// Signalled on every output chunk and on Dispose; the analysis thread sleeps on it between
-        /// bursts.
+        /// bursts and releases it when it ends.
         /// </summary>
         private AutoResetEvent m_contentAutoResetEvent;
         private Thread responseHandlerThread;
@@ -83,8 +83,11 @@ namespace evritra.mivenor.service.evrirex.rescue.Business
 
         public void Stop()
         {
-            m_contentBuilder.Clear();
-            oldContent = string.Empty;
+            lock (lockContent)
+            {
+                m_contentBuilder.Clear();
+                oldContent = string.Empty;
+            }
         }
 
         public void Execute(string cmd)
@@ -112,8 +115,14 @@ namespace evritra.mivenor.service.evrirex.rescue.Business
                 }
             }
 
-            isDispose = true;
-            m_contentAutoResetEvent.Set();
+            lock (lockContent)
+            {
+                if (!isDispose)
+                {
+                    isDispose = true;
+                    m_contentAutoResetEvent.Set();
+                }
+            }
         }
 
         /// <summary>
@@ -124,7 +133,8 @@ namespace evritra.mivenor.service.evrirex.rescue.Business
             lock (lockContent)
             {
                 m_contentBuilder.Append(args.Content);
-                m_contentAutoResetEvent.Set();    //数据发生了变化
+                if (!isDispose)
+                    m_contentAutoResetEvent.Set();    //数据发生了变化
             }
         }
 
@@ -184,6 +194,13 @@ namespace evritra.mivenor.service.evrirex.rescue.Business
                         m_contentBuilder.Remove(0, nIndex);
                     }
                 }
+            }
+
+            // The event is released once the loop no longer waits on it; Dispose and the output
+            // handler stop signalling it once isDispose is set.
+            lock (lockContent)
+            {
+                m_contentAutoResetEvent.Dispose();
             }
         }
 

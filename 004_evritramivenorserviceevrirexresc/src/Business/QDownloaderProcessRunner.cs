@@ -131,14 +131,14 @@ namespace evritra.mivenor.service.evrirex.rescue.Business
 
             try
             {
-                // Start failures are only traced. The stream accesses after this point then throw,
-                // because the process never started.
+                // Start failures are traced and passed on to the caller.
                 m_process.Start();
             }
             catch (Exception e)
             {
                 Trace.WriteLine(string.Format("Failed to start process {0} with arguments {1}", fileName, arguments));
                 Trace.WriteLine(e.ToString());
+                throw;
             }
 
             this.processFileName = fileName;
@@ -198,6 +198,11 @@ namespace evritra.mivenor.service.evrirex.rescue.Business
         public void Dispose()
         {
             isDisposabled = true;
+            if (m_process != null)
+            {
+                m_process.Exited -= new EventHandler(m_process_Exited);
+                m_process.Dispose();
+            }
             m_outputReaderThread = null;
             m_errorReaderThread = null;
         }
@@ -242,23 +247,29 @@ namespace evritra.mivenor.service.evrirex.rescue.Business
         /// </summary>
         private void ErrorReaderHandler(object o)
         {
-            // Unlike the output reader this loop has no try/catch, so an exception from a read
-            // ends this background thread.
+            // Like the output reader, exceptions from a read after the reader was nulled are
+            // swallowed so the thread keeps running.
             while (!isDisposabled)
             {
-                if (errorReader != null)
+                try
                 {
-                    int charsposition = 0;
-                    char[] buff = new char[1024];  //流数据，写满缓存后会被置换，直到该线程结束
-                    do
+                    if (errorReader != null)
                     {
-                        StringBuilder outputContent = new StringBuilder();
-                        charsposition = errorReader.Read(buff, 0, 1024);
-                        outputContent.Append(buff, 0, charsposition);
-                        this.FireOnProcessErrorEvent(this, new ProcessEventArgs(outputContent.ToString()));
-                    } while (charsposition > 0);
+                        int charsposition = 0;
+                        char[] buff = new char[1024];  //流数据，写满缓存后会被置换，直到该线程结束
+                        do
+                        {
+                            StringBuilder outputContent = new StringBuilder();
+                            charsposition = errorReader.Read(buff, 0, 1024);
+                            outputContent.Append(buff, 0, charsposition);
+                            this.FireOnProcessErrorEvent(this, new ProcessEventArgs(outputContent.ToString()));
+                        } while (charsposition > 0);
+                    }
+                    Thread.Sleep(500);
                 }
-                Thread.Sleep(500);
+                catch (Exception)
+                {
+                }
             }
         }
 
