@@ -143,6 +143,15 @@ namespace Tests
 
             var failed = Flash(mbn + ".missing");
             Assert.Equal(new[] { BrickFlashStatus.ConfigInvalid, BrickFlashStatus.DownloadFailed, BrickFlashStatus.DownloadErrorCode, BrickFlashStatus.DownloadFinish }, failed.Select(r => r.BrickFlashStatus).ToArray());
+
+            // The programmer file is held against writes until it is released, and a file that
+            // another holder keeps open is reported as not held.
+            Assert.True(CommonClr.HoldFile(true, mbn));
+            Assert.Throws<IOException>(() => File.WriteAllText(mbn, "changed"));
+            Assert.True(CommonClr.HoldFile(false, mbn));
+            File.WriteAllText(mbn, "firehose programmer");
+            using (File.Open(mbn, FileMode.Open, FileAccess.ReadWrite, FileShare.None))
+                Assert.False(CommonClr.HoldFile(true, mbn));
         }
 
         [Fact]

@@ -124,7 +124,7 @@ namespace evritra.mivenor.service.evrirex.rescue.Controls
                         BorderShow.Background = BorderNotChooseBg;
                         TextblockShow.Foreground = TextBlockNotChooseBg;
                         BorderAnimationChoose.HorizontalAlignment = HorizontalAlignment.Right;
-                        animationWidthDouble = new DoubleAnimation(0, UCCustomWidth, new Duration(TimeSpan.FromSeconds(BorderAnimationDurion)));
+                        animationWidthDouble = new DoubleAnimation(UCCustomWidth, 0, new Duration(TimeSpan.FromSeconds(BorderAnimationDurion)));
                         Storyboard.SetTarget(animationWidthDouble, BorderAnimationChoose);
                         Storyboard.SetTargetProperty(animationWidthDouble, new PropertyPath(WidthProperty));
                         break;
@@ -134,7 +134,11 @@ namespace evritra.mivenor.service.evrirex.rescue.Controls
             }
             Storyboard sbMain = new Storyboard();
             sbMain.Completed += new EventHandler(sbMain_Completed);
-            sbMain.Children.Add(animationWidthDouble);
+            // Other steps animate nothing, which leaves both null.
+            if (animationWidthDouble != null)
+            {
+                sbMain.Children.Add(animationWidthDouble);
+            }
             // NextStep selection and BackStep deselection animate only the box, which leaves this
             // null.
             if (animationLineWidthDouble != null)

@@ -30,6 +30,7 @@ namespace evritra.mivenor.service.evrirex.rescue.Controls
             viewModel.CancelButtonBackground = new SolidColorBrush(Color.FromRgb(0xE5, 0xE5, 0xE5));
             viewModel.CancelButtonForeground = new SolidColorBrush(Color.FromRgb(0x8f, 0x8f, 0x8f));
             viewModel.CancelButtonTextFontSize = 25;
+            base.ViewModel = viewModel;
             return this;
         }
         /// <summary>

@@ -77,7 +77,7 @@ namespace evritra.mivenor.service.evrirex.rescue.Controls
         {
             InitializeComponent();
             InitializeResource();
-            // Starts collapsed because ShowLoading flips this value rather than setting it.
+            // Starts collapsed: no lookup is running yet.
             IsLoading = Visibility.Collapsed;
         }
 
@@ -93,9 +93,14 @@ namespace evritra.mivenor.service.evrirex.rescue.Controls
             // template is applied, which is why this waits for Loaded. The names must match the
             // template in the XAML.
             var borderMain = this.TextBoxTarget.Template.FindName("BorderMain", this.TextBoxTarget) as Border;
+            // Loaded runs again each time the control is shown, so a handler is removed before it
+            // is added.
+            borderMain.MouseDown -= borderMain_MouseDown;
             borderMain.MouseDown += borderMain_MouseDown;
+            this.TextBoxTarget.TextChanged -= TextBoxTarget_TextChanged;
             this.TextBoxTarget.TextChanged += TextBoxTarget_TextChanged;
             popUp = TextBoxTarget.Template.FindName("PopScrollItems", this.TextBoxTarget) as Popup;
+            popUp.Closed -= popUp_Closed;
             popUp.Closed += popUp_Closed;
             scrollStackPanel = TextBoxTarget.Template.FindName("ScrollStackPanel", this.TextBoxTarget) as StackPanel;
             imageSearch = TextBoxTarget.Template.FindName("PART_image", this.TextBoxTarget) as Image;
@@ -161,8 +166,9 @@ namespace evritra.mivenor.service.evrirex.rescue.Controls
                 var clnnotback = new BackgroundWorker();
                 if (this.TextBlockExInputType == TextBlockExType.ComboxType)
                 {
-                    // The first flip shows the indicator and the completion handler flips it back.
-                    // The two calls must stay paired.
+                    // The indicator shows while any lookup is running; each start is paired with
+                    // its completion.
+                    runningLookups++;
                     ShowLoading();
                     clnnotback.DoWork += (s, e1) =>
                     {
@@ -170,6 +176,7 @@ namespace evritra.mivenor.service.evrirex.rescue.Controls
                     };
                     clnnotback.RunWorkerCompleted += (s, e1) =>
                     {
+                        runningLookups--;
                         ShowLoading();
                     };
                     clnnotback.RunWorkerAsync();
@@ -207,9 +214,11 @@ namespace evritra.mivenor.service.evrirex.rescue.Controls
             }
 
         }
+        private int runningLookups = 0;
+
         void ShowLoading()
         {
-            IsLoading = (IsLoading == Visibility.Visible) ? Visibility.Collapsed : Visibility.Visible;
+            IsLoading = runningLookups > 0 ? Visibility.Visible : Visibility.Collapsed;
         }
         /// <summary>
         /// Runs on a BackgroundWorker thread. The text box belongs to the UI thread, so its text is
@@ -227,6 +236,10 @@ namespace evritra.mivenor.service.evrirex.rescue.Controls
             {
                 this.Dispatcher.Invoke(new Action(() =>
                 {
+                    // A lookup for text that has since changed is stale; a later lookup shows
+                    // its own results.
+                    if (strTempInput != this.TextBoxTarget.Text.Trim())
+                        return;
                     // The list and ValidateSource are rebuilt together, so every visible
                     // suggestion can also pass validation.
                     this.scrollStackPanel.Children.Clear();

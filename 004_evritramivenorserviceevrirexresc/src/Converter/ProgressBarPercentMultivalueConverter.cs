@@ -48,9 +48,9 @@ namespace evritra.mivenor.service.evrirex.rescue.Converter
             {
                 return "0 %";
             }
-            // The result is rounded to a whole number. For example, max 200, min 0 and current 50
-            // give 50 / 200 * 100 = "25 %".
-            return string.Format("{0} %", Math.Round(currentValue / temp * 100));
+            // The result is rounded to a whole number. For example, max 200, min 100 and current
+            // 150 give (150 - 100) / 100 * 100 = "50 %".
+            return string.Format("{0} %", Math.Round((currentValue - minValue) / temp * 100));
         }
 
         public object[] ConvertBack(object value, Type[] targetTypes, object parameter, System.Globalization.CultureInfo culture)

@@ -56,26 +56,40 @@ namespace evritra.mivenor.service.evrirex.rescue.Unity
             }
         }
 
-        public static void HoldFile(bool IsHold, string strFilePath)
+        private static readonly System.Collections.Generic.Dictionary<string, FileStream> heldFiles = new System.Collections.Generic.Dictionary<string, FileStream>();
+
+        /// <summary>
+        /// Returns false when the file is missing or cannot be opened, so it is not held.
+        /// </summary>
+        public static bool HoldFile(bool IsHold, string strFilePath)
         {
             try
             {
                 if (!File.Exists(strFilePath))
                 {
-                    return;
+                    return false;
                 }
-                // With IsHold true this stream stays open, so others can still read the file but
-                // cannot write to it until it is closed.
-                FileStream fsHold = new FileStream(strFilePath, FileMode.Open);
+                // With IsHold true this stream stays open in heldFiles, so others can still read the
+                // file but cannot write to it until HoldFile(false) closes it.
+                FileStream fsHold;
+                if (heldFiles.TryGetValue(strFilePath, out fsHold))
+                    heldFiles.Remove(strFilePath);
+                else
+                    fsHold = new FileStream(strFilePath, FileMode.Open);
 
                 if (!IsHold)
                 {
                     fsHold.Close();
                 }
+                else
+                {
+                    heldFiles[strFilePath] = fsHold;
+                }
+                return true;
             }
             catch
             {
-
+                return false;
             }
         }
     }

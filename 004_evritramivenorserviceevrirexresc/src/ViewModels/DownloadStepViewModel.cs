@@ -317,12 +317,13 @@ namespace evritra.mivenor.service.evrirex.rescue.ViewModels
         {
 
             base.PrevStepMatchedHandler(sender, e);
-            Show();
             code = e.code;
             extraData = e.extraData;
             // LoadDatas casts e.Content with as and then dereferences it, so the previous step
             // must send a non-null ResourceResponseModel.
             LoadDatas(e.Content);
+            // Show looks at the resources LoadDatas has just set.
+            Show();
             UpdateMainViewModel.CloseLoadingWindow();
 
 
@@ -432,7 +433,9 @@ namespace evritra.mivenor.service.evrirex.rescue.ViewModels
                         FlashContext.SingleInstance.CurrentDispatcher.BeginInvoke(new Action(() =>
                         {
                             // The path is read again because Resources may point to another device
-                            // by the time the download ends.
+                            // by the time the download ends, or be gone after a reset.
+                            if (Resources?.IconResource == null)
+                                return;
                             iconpath = RescueFlashContext.SingleInstance.DownloadManager.DownloadService.GetFilePath(Resources.IconResource.URI);
                             IconImageSource = ConvertIconPath2ImageSource(iconpath);
                         }));

@@ -139,12 +139,13 @@ namespace evritra.mivenor.service.evrirex.rescue.ViewModels
                         infos.TryGetValue(FlashBusiness.FastbootParamsToValue[valkey], out val);
                         requestParams.AddParameter(valkey, val);
                         // Add throws if two server names map to the same fastboot key; the catch
-                        // below then logs it and no match is raised.
+                        // below then logs it, tells the user and resets the wizard.
                         checkModel.Add(FlashBusiness.FastbootParamsToValue[valkey], val);
                     }
-                    // The result is ignored: even when a value is missing and the wizard is reset,
-                    // ConditionMatched is still raised below.
-                    ModelParamsReadCheck(checkModel, match10);
+                    // When a value is missing the user is told and the wizard is reset, so no match
+                    // is raised.
+                    if (!ModelParamsReadCheck(checkModel, match10))
+                        return;
                 }
                 HostProxy.CurrentDispatcher?.Invoke(() =>
                 {
@@ -156,6 +157,12 @@ namespace evritra.mivenor.service.evrirex.rescue.ViewModels
             catch (System.Exception ex)
             {
                 RescueFlashContext.SingleInstance.Logger.Error("Fastboot read step view model", ex);
+                Messagebox.Instance.MessageBoxOneButton(string.Empty, StaticResourceContent.SingleInstance.RESUCE_FASTBOOT_CONDITION_UNMATCHED_EX, "OK", null);
+                HostProxy.CurrentDispatcher?.Invoke(() =>
+                {
+                    _ResourceMatchingStepViewModel.DeviceModelStepViewModel.Reset();
+                    m_mainViewModel.ResetToNoStart();
+                });
             }
         }
 

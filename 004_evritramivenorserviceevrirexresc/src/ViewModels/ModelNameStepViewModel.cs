@@ -155,7 +155,7 @@ namespace evritra.mivenor.service.evrirex.rescue.ViewModels
                                         {
                                             var rd = content.Resources;
 
-                                            foreach (var item in rd.Keys)
+                                            foreach (var item in rd.Keys.Cast<object>().ToList())
                                             {
                                                 if (item.GetType().Equals(typeof(string)) && item.ToString().StartsWith("_k"))
                                                 {
@@ -233,7 +233,7 @@ namespace evritra.mivenor.service.evrirex.rescue.ViewModels
             {
                 HostProxy.CurrentDispatcher?.Invoke(() =>
                 {
-                    var current = this.StepComboBoxItemSource.FirstOrDefault(n => n.ItemText == targetModel);
+                    var current = this.StepComboBoxItemSource.First(n => n.ItemText == targetModel);
                     this.ComboBoxSelectedValue = current;
                 });
             }

@@ -335,18 +335,18 @@ namespace evritra.mivenor.service.evrirex.rescue.ViewModels
                     string txtEmptyTips = resources.ParamProperty != null ? resources.ParamProperty.PropertyName : string.Empty;
                     HostProxy.CurrentDispatcher?.Invoke(new Action(() =>
                     {
-                        step = ResourceMatchingStepViewModelFactory.Create(resources.ParamProperty.PropertyValue, txtEmptyTips);
+                        step = ResourceMatchingStepViewModelFactory.Create(resources.ParamProperty?.PropertyValue, txtEmptyTips);
                         this.ResourceConditionSteps.Add(step);
                     }));
                     step.Tag = this.ResourceParams;
                     step.ConditionMatched += StepConditionMatchedHandler;
                     step.ConditionUnmatched += StepConditionUnmatchedHandler;
                     string initData = null;
-                    if (UpdateMainViewModel.ManualSeted && UpdateMainViewModel.InitDataMap != null && UpdateMainViewModel.InitDataMap.ContainsKey(resources.ParamProperty.PropertyValue))
+                    if (UpdateMainViewModel.ManualSeted && UpdateMainViewModel.InitDataMap != null && resources.ParamProperty != null && UpdateMainViewModel.InitDataMap.ContainsKey(resources.ParamProperty.PropertyValue))
                     {
                         initData = UpdateMainViewModel.InitDataMap[resources.ParamProperty.PropertyValue];
                     }
-                    step.LoadDatasAsync(new object[] { resources.ParamValues, resources.ParamProperty.PropertyValue, initData });
+                    step.LoadDatasAsync(new object[] { resources.ParamValues, resources.ParamProperty?.PropertyValue, initData });
 
                     if (this.LastStep != null)
                     {

@@ -108,7 +108,7 @@ namespace evritra.mivenor.service.evrirex.rescue.ViewModels
                     if (RescueFlashContext.SingleInstance.LanguageService.IsNeedTranslate())
                     {
                         ResourceDictionary tipsResourceDictionary = element.Resources;
-                        foreach (var sKey in tipsResourceDictionary.Keys)
+                        foreach (var sKey in tipsResourceDictionary.Keys.Cast<object>().ToList())
                         {
                             if (sKey.GetType().Equals(typeof(string)) && sKey.ToString().StartsWith("_k"))
                             {
