@@ -41,20 +41,39 @@ namespace evritra.mivenor.service.evrirex.rescue
             base.OnAttached();
 
             // wait till Popup is initialized
-            AssociatedObject.Loaded += (s, e) =>
+            AssociatedObject.Loaded += AssociatedObject_Loaded;
+        }
+
+        private void AssociatedObject_Loaded(object s, RoutedEventArgs e)
+        {
+            // With no PlacementTarget this yields null and no hook is added. Loaded can fire
+            // more than once, so the hook added before is removed first.
+            var window = GetTopmostParent(AssociatedObject.PlacementTarget) as Window;
+            if (window != null)
             {
-                // With no PlacementTarget this yields null and no hook is added. Loaded can fire
-                // more than once, adding a hook each time.
-                var window = GetTopmostParent(AssociatedObject.PlacementTarget) as Window;
-                if (window != null)
+                var helper = new WindowInteropHelper(window);
+                // Returns null while the window has no handle yet.
+                var source = HwndSource.FromHwnd(helper.Handle);
+                if (source != null)
                 {
-                    var helper = new WindowInteropHelper(window);
-                    // Returns null while the window has no handle yet.
-                    var source = HwndSource.FromHwnd(helper.Handle);
-                    if (source != null)
-                        source.AddHook(HwndMessageHook);
+                    hookedSource?.RemoveHook(HwndMessageHook);
+                    source.AddHook(HwndMessageHook);
+                    hookedSource = source;
                 }
-            };
+            }
+        }
+
+        /// <summary>
+        /// The window the hook was added to, so it can be removed.
+        /// </summary>
+        private HwndSource hookedSource;
+
+        protected override void OnDetaching()
+        {
+            AssociatedObject.Loaded -= AssociatedObject_Loaded;
+            hookedSource?.RemoveHook(HwndMessageHook);
+            hookedSource = null;
+            base.OnDetaching();
         }
 
         private IntPtr HwndMessageHook(IntPtr hWnd, int msg, IntPtr wParam, IntPtr lParam, ref bool bHandled)

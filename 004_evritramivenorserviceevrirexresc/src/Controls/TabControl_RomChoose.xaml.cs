@@ -113,7 +113,7 @@ namespace evritra.mivenor.service.evrirex.rescue.Controls
                     animationOpacity1.BeginTime = TimeSpan.FromSeconds(0.1);
                     break;
                 case 1:
-                     animationX1 = new DoubleAnimation(30+HeadTitele2.ActualWidth, 0, TimeSpan.FromSeconds(.3));
+                     animationX1 = new DoubleAnimation(30+HeadTitele1.ActualWidth, 0, TimeSpan.FromSeconds(.3));
                     animationY1 = new DoubleAnimation(0, 1, TimeSpan.FromSeconds(.1));
                     animationOpacity1 = new DoubleAnimation(1, 0, TimeSpan.FromSeconds(.2));
                     animationY1.BeginTime = TimeSpan.FromSeconds(0.1);

@@ -318,14 +318,15 @@ namespace evritra.mivenor.service.evrirex.rescue.ViewModels
             lock(this)
             {
                 ComboBoxMoreButtonVisibility = Visibility.Collapsed;
-                // Reveal the other-market branch by appending it. The button is hidden first, so
-                // the list is not appended twice.
+                // Reveal the other-market branch by appending the names the list does not hold yet.
+                // The button is hidden first, so the list is not appended twice.
                 var list = (TwoLevelCache[currentkey] as List<List<ListBoxItemViewModel>>)[1];
                 if (list != null && list.Count > 0)
                 {
                     list.ForEach(n =>
                     {
-                        StepComboBoxItemSource.Add(new ListBoxItemViewModel() { ItemText = RescueFlashContext.SingleInstance.LanguageService.Translate(n.ItemText), Tag = n, IsUsed = n.IsUsed });
+                        if (!StepComboBoxItemSource.Any(m => m.ItemText == n.ItemText))
+                            StepComboBoxItemSource.Add(new ListBoxItemViewModel() { ItemText = n.ItemText, Tag = n, IsUsed = n.IsUsed });
                     });
                 }
             }
@@ -348,14 +349,16 @@ namespace evritra.mivenor.service.evrirex.rescue.ViewModels
                     {
                         list.ForEach(n =>
                         {
-                            StepComboBoxItemSource.Add(new ListBoxItemViewModel() { ItemText = RescueFlashContext.SingleInstance.LanguageService.Translate(n.ItemText), Tag = n });
+                            // Names stay as cached, as on the first load, so the filters and the
+                            // recently-used list find them.
+                            StepComboBoxItemSource.Add(new ListBoxItemViewModel() { ItemText = n.ItemText, Tag = n, IsUsed = n.IsUsed });
                         });
                     }
                     else
                     {
                         list.ForEach(n =>
                         {
-                            StepComboBoxItemSource.Add(new ListBoxItemViewModel() { ItemText = n.ItemText, Tag = n });
+                            StepComboBoxItemSource.Add(new ListBoxItemViewModel() { ItemText = n.ItemText, Tag = n, IsUsed = n.IsUsed });
                         });
                     }
                 });

@@ -350,9 +350,11 @@ namespace evritra.mivenor.service.evrirex.rescue.ViewModels
             }
             var result = Messagebox.Instance.MessageBoxOneButton(string.Empty, string.Format(LangTranslation.Translate(StaticResourceContent.SingleInstance.RESUCE_FASTBOOT_DEVICE_CONFIRM), newmodelName), "Apply detected info.", null);
             
-            // Whatever the user answers, the queue is emptied, monitoring stops and the step
-            // returns to NO_Start, so this run is treated as ended.
+            // Whatever the user answers, the queue is emptied, its handler removed, monitoring and
+            // the timer stop and the step returns to NO_Start, so this run is treated as ended.
+            StopTimeCompute();
             MessageQueue.Instance.Clear();
+            MessageQueue.Instance.OnQueueChanged -= _MessageQueue_OnQueueChanged;
             MessageQueue.Instance.StopMonitor();
             HostProxy.CurrentDispatcher?.Invoke(()=> 
             { 

@@ -385,25 +385,24 @@ namespace evritra.mivenor.service.evrirex.rescue.ViewModels
         private long _loaddatalocker = 0;
 
         /// <summary>
-        /// Clears the list before taking the lock. A concurrent call can therefore empty a list
-        /// that is being filled and then return without filling it again.
+        /// Takes the lock before clearing the list, so a concurrent call returns without touching
+        /// a list that is being filled.
         /// </summary>
         protected override void LoadDatasAsyncTaskProcesser(params object[] parameter)
         {
-            HostProxy.CurrentDispatcher?.Invoke(() =>
-            {
-                FlashCategorys.Clear();
-            });
             var key = typeof(UpdateMainViewModel).Name;
 
-            if (Interlocked.Read(ref this._loaddatalocker) != 0)
+            if (Interlocked.CompareExchange(ref this._loaddatalocker, 1, 0) != 0)
             {
                 return;
             }
 
-            Interlocked.Exchange(ref this._loaddatalocker, 1);
             try
             {
+                HostProxy.CurrentDispatcher?.Invoke(() =>
+                {
+                    FlashCategorys.Clear();
+                });
                 List<KeyValueItemViewModel> tmp = new List<KeyValueItemViewModel>();
                 // Results are cached by type name. An empty result is not cached, so the next load
                 // asks the server again.

@@ -14,9 +14,9 @@ namespace evritra.mivenor.service.evrirex.rescue.Controls.CustomUserControls
     public partial class LoadingControl : UserControl
     {
         /// <summary>
-        /// Static, so this one storyboard is shared by every LoadingControl instance.
+        /// Each LoadingControl has its own storyboard, so one control stopping does not stop the others.
         /// </summary>
-        static Storyboard sbCarch = new Storyboard();
+        Storyboard sbCarch = new Storyboard();
         public LoadingControl()
         {
             this.InitializeComponent();
@@ -62,7 +62,8 @@ namespace evritra.mivenor.service.evrirex.rescue.Controls.CustomUserControls
         /// <param name="e"></param>
         private static void PropertyChanged(DependencyObject dobj , DependencyPropertyChangedEventArgs e)
         {
-            // Begin and Stop act on the shared storyboard, not on dobj.
+            // Begin and Stop act on dobj's own storyboard.
+            Storyboard sbCarch = ((LoadingControl)dobj).sbCarch;
             if ((Visibility)e.NewValue == Visibility.Visible)
                 sbCarch.Begin();
             else 
@@ -83,6 +84,8 @@ namespace evritra.mivenor.service.evrirex.rescue.Controls.CustomUserControls
             // "(0).(1)" resolves through the array to RenderTransform.Angle.
             Storyboard.SetTargetProperty(doubleAnimation, new PropertyPath("(0).(1)", new DependencyProperty[] { Image.RenderTransformProperty, RotateTransform.AngleProperty }));
 
+            // Loaded runs again on each reload, so the previous animation is replaced.
+            sbCarch.Children.Clear();
             sbCarch.Children.Add(doubleAnimation);
             sbCarch.RepeatBehavior = RepeatBehavior.Forever;
             sbCarch.Begin();
