@@ -81,11 +81,13 @@ namespace evritra.mivenor.service.evrirex.common.ObtainUserConsent
                     result = Result.Unknown;
                 }
 
-                if ((tasks[0].Result == Result.Allow) || (tasks[1].Result == Result.Allow))
+                // A task canceled before it started has no result and counts as unknown.
+                Func<Task<Result>, Result> resultOf = t => t.Status == TaskStatus.RanToCompletion ? t.Result : Result.Unknown;
+                if ((resultOf(tasks[0]) == Result.Allow) || (resultOf(tasks[1]) == Result.Allow))
                 {
                     result = Result.Allow;
                 }
-                else if ((tasks[0].Result == Result.Deny) || (tasks[1].Result == Result.Deny))
+                else if ((resultOf(tasks[0]) == Result.Deny) || (resultOf(tasks[1]) == Result.Deny))
                 {
                     result = Result.Deny;
                 }
@@ -130,6 +132,12 @@ namespace evritra.mivenor.service.evrirex.common.ObtainUserConsent
                                 });
                         });
                     }
+                }
+
+                // A denial, a closed window or no answer is reported as no consent.
+                if (result != Result.Allow)
+                {
+                    callback(false);
                 }
             });
         }
