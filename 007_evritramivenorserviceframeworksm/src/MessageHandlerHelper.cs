@@ -5,7 +5,8 @@ namespace evritra.mivenor.service.framework.smartdevice
 {
     public class MessageHandlerHelper : IMessageHandlerList, IObserverList<IMessageHandler>
     {
-        private static MessageHandlerHelper _instance = null;
+        private static volatile MessageHandlerHelper _instance = null;
+        private static readonly object _instanceLock = new object();
         private Dictionary<string, IMessageHandler> _observers;
 
         public static MessageHandlerHelper Instance
@@ -17,7 +18,11 @@ namespace evritra.mivenor.service.framework.smartdevice
                     return _instance;
                 }
 
-                return _instance = new MessageHandlerHelper();
+                // Only one first caller creates the instance, so no handler is added to a discarded one.
+                lock (_instanceLock)
+                {
+                    return _instance ?? (_instance = new MessageHandlerHelper());
+                }
             }
         }
 

@@ -25,7 +25,11 @@ namespace UninstallSurvey
 
         private void SurveyWindow_Loaded(object sender, RoutedEventArgs e)
         {
-            SurveyResponseModel _data = JsonConvert.DeserializeObject<SurveyResponseModel>(new StreamReader(Application.GetResourceStream(new Uri("pack://application:,,,/UninstallSurvey;component/Resource/defaultRepsone.json", UriKind.Absolute)).Stream, Encoding.UTF8).ReadToEnd());
+            SurveyResponseModel _data;
+            using (StreamReader reader = new StreamReader(Application.GetResourceStream(new Uri("pack://application:,,,/UninstallSurvey;component/Resource/defaultRepsone.json", UriKind.Absolute)).Stream, Encoding.UTF8))
+            {
+                _data = JsonConvert.DeserializeObject<SurveyResponseModel>(reader.ReadToEnd());
+            }
 
             SurveyWindowV2ViewModel _oldVMData = LoadData(_data);
 

@@ -359,13 +359,6 @@ namespace UninstallSurvey
                     ids += ComplexItem.ItemLastChild.Id + ",";
                 }
             }
-            foreach (var item in ComplexItem.ItemChild)
-            {
-                if (item.IsSelected)
-                {
-                    ids += item.Id + ",";
-                }
-            }
             foreach (var item in ItemList)
             {
                 if (item.IsSelected)
@@ -416,10 +409,10 @@ namespace UninstallSurvey
             _postData.records = records;
 
             // Submission runs as a task so the server call doesn't hold up the command. The button
-            // is disabled only once the task starts.
+            // is disabled before the task starts, so a second click cannot post again.
+            BtnSumbitEnabled = false;
             Task.Factory.StartNew(() =>
             {
-                BtnSumbitEnabled = false;
                 var response = CommonBLL.Instance.PostAnswer(_postData);
                 // The thank-you panel replaces the questions whether or not the post succeeded.
                 ThanksVisibility = Visibility.Visible;

@@ -23,6 +23,8 @@ namespace evritra.mivenor.service.evrirex.phoneManager.OneKeyClone.View
         
         public void Animation()
         {
+            // A second start without StopAnimation replaces the animations instead of adding to them.
+            story.Children.Clear();
             DoubleAnimationUsingPath doublePathBarAnimation = new DoubleAnimationUsingPath();
             doublePathBarAnimation.Source = PathAnimationSource.X;
             doublePathBarAnimation.PathGeometry = (FindResource("StoryBordPathKey")as PathGeometry);

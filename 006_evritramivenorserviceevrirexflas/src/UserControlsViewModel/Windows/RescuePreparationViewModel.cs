@@ -92,16 +92,23 @@ namespace evritra.mivenor.service.evrirex.flash.UserControlsViewModel.Windows
         {
           Task.Factory.StartNew(() =>
             {
-                var retJsonStr = _service.Request(StaticResource.WebAPI.RESUCE_CHECK_SUPPORT_FASTBOOT_MODE, null);
-
-                List<FastbootModeMaketName> FastbootModeMaketNames = JsonHelper.DeserializeJson2List<FastbootModeMaketName>(retJsonStr == null ? null : retJsonStr.ToString());
-
-                if (FastbootModeMaketNames != null && FastbootModeMaketNames.Count > 0)
+                try
                 {
-                    HostProxy.CurrentDispatcher.Invoke(() =>
+                    var retJsonStr = _service.Request(StaticResource.WebAPI.RESUCE_CHECK_SUPPORT_FASTBOOT_MODE, null);
+
+                    List<FastbootModeMaketName> FastbootModeMaketNames = JsonHelper.DeserializeJson2List<FastbootModeMaketName>(retJsonStr == null ? null : retJsonStr.ToString());
+
+                    if (FastbootModeMaketNames != null && FastbootModeMaketNames.Count > 0)
                     {
-                        Datas = new ObservableCollection<FastbootModeMaketName>(FastbootModeMaketNames);
-                    });
+                        HostProxy.CurrentDispatcher.Invoke(() =>
+                        {
+                            Datas = new ObservableCollection<FastbootModeMaketName>(FastbootModeMaketNames);
+                        });
+                    }
+                }
+                catch (Exception ex)
+                {
+                    LogHelper.LogInstance.Error("Load fastboot mode datas failed:" + ex.ToString());
                 }
             });
         }
