@@ -107,13 +107,7 @@ namespace evritra.mivenor.service.evrirex.rescue.Business
                 else
                 {
                     BrickFlashCommonHelper.LoggerInstance.Info(string.Format("evritra.mivenor.service.evrirex.rescue.Business.BrickFlashUnZip.UnZip: '{0}' Already Exists", unZipFullPath));
-                    mbnFilePath = string.Empty;
-                    GetFlashFile(Directory.CreateDirectory(this.unZipFullPath));
-                    BrickFlashCommonHelper.LoggerInstance.Info(string.Format("evritra.mivenor.service.evrirex.rescue.Business.BrickFlashUnZip.UnZip: The QDownloader Need mbn File Is '{0}'", mbnFilePath));
-                    if (string.IsNullOrEmpty(mbnFilePath))
-                        FireUnZipStatusChanged(UnZipStatus.UNZIP_FAILED, zipPath);
-                    else
-                        FireUnZipStatusChanged(UnZipStatus.UNZIP_SUCCESS, mbnFilePath);
+                    FireFlashFileFound();
                     return;
                 }
             }
@@ -159,13 +153,7 @@ namespace evritra.mivenor.service.evrirex.rescue.Business
                 {
                     BrickFlashCommonHelper.LoggerInstance.Info(string.Format("evritra.mivenor.service.evrirex.rescue.Business.BrickFlashUnZip.UnZip: Execute Unzip Success For File '{0}'", rom.downloadFileName));
 
-                    mbnFilePath = string.Empty;
-                    this.GetFlashFile(Directory.CreateDirectory(this.unZipFullPath));
-                    BrickFlashCommonHelper.LoggerInstance.Info(string.Format("evritra.mivenor.service.evrirex.rescue.Business.BrickFlashUnZip.UnZip: The QDownloader Need mbn File Is '{0}'", mbnFilePath));
-                    if (string.IsNullOrEmpty(mbnFilePath))
-                        FireUnZipStatusChanged(UnZipStatus.UNZIP_FAILED, zipPath);
-                    else
-                        FireUnZipStatusChanged(UnZipStatus.UNZIP_SUCCESS, mbnFilePath);
+                    FireFlashFileFound();
                 }
 
                 m_timer.Stop();
@@ -368,6 +356,21 @@ namespace evritra.mivenor.service.evrirex.rescue.Business
 
             // Unlock
             Interlocked.Exchange(ref readSizeInterlocked, 0);
+        }
+
+        /// <summary>
+        /// Looks up this ROM's flash file and reports it as the unzip's success; a ROM without one
+        /// is reported as failed.
+        /// </summary>
+        private void FireFlashFileFound()
+        {
+            mbnFilePath = string.Empty;
+            GetFlashFile(Directory.CreateDirectory(this.unZipFullPath));
+            BrickFlashCommonHelper.LoggerInstance.Info(string.Format("evritra.mivenor.service.evrirex.rescue.Business.BrickFlashUnZip.UnZip: The QDownloader Need mbn File Is '{0}'", mbnFilePath));
+            if (string.IsNullOrEmpty(mbnFilePath))
+                FireUnZipStatusChanged(UnZipStatus.UNZIP_FAILED, zipPath);
+            else
+                FireUnZipStatusChanged(UnZipStatus.UNZIP_SUCCESS, mbnFilePath);
         }
 
         private void FireUnZipStatusChanged(UnZipStatus status, object obj)

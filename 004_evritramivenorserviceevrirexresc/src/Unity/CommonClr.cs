@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
@@ -56,7 +57,7 @@ namespace evritra.mivenor.service.evrirex.rescue.Unity
             }
         }
 
-        private static readonly System.Collections.Generic.Dictionary<string, FileStream> heldFiles = new System.Collections.Generic.Dictionary<string, FileStream>();
+        private static readonly Dictionary<string, FileStream> heldFiles = new Dictionary<string, FileStream>();
 
         /// <summary>
         /// Returns false when the file is missing or cannot be opened, so it is not held.

@@ -345,22 +345,12 @@ namespace evritra.mivenor.service.evrirex.rescue.ViewModels
 
                 HostProxy.CurrentDispatcher?.Invoke(() =>
                 {
-                    if (RescueFlashContext.SingleInstance.LanguageService.IsNeedTranslate())
+                    // Names stay as cached, as on the first load, so the filters and the
+                    // recently-used list find them.
+                    list.ForEach(n =>
                     {
-                        list.ForEach(n =>
-                        {
-                            // Names stay as cached, as on the first load, so the filters and the
-                            // recently-used list find them.
-                            StepComboBoxItemSource.Add(new ListBoxItemViewModel() { ItemText = n.ItemText, Tag = n, IsUsed = n.IsUsed });
-                        });
-                    }
-                    else
-                    {
-                        list.ForEach(n =>
-                        {
-                            StepComboBoxItemSource.Add(new ListBoxItemViewModel() { ItemText = n.ItemText, Tag = n, IsUsed = n.IsUsed });
-                        });
-                    }
+                        StepComboBoxItemSource.Add(new ListBoxItemViewModel() { ItemText = n.ItemText, Tag = n, IsUsed = n.IsUsed });
+                    });
                 });
             }
         }
