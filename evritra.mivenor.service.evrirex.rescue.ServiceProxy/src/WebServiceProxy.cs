@@ -240,12 +240,12 @@ namespace evritra.mivenor.service.evrirex.rescue.ServiceProxy
         public HelpPromptResponseListModel GetHelp(string group)
         {
             // The help request carries only the group name.
-            HelpPromptRequestModel modle = new HelpPromptRequestModel();
-            modle.GroupName = group;
+            HelpPromptRequestModel model = new HelpPromptRequestModel();
+            model.GroupName = group;
             return Do(p => {
                 string url = evritra.mivenor.service.evrirex.flash.common.Services.Configurations.GetConfig("webservice_help");
                 return Work(p, url);
-            }, modle).ToObject<HelpPromptResponseListModel>();
+            }, model).ToObject<HelpPromptResponseListModel>();
         }
     }
 }
