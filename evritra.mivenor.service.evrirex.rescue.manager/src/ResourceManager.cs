@@ -125,9 +125,7 @@ namespace evritra.mivenor.service.evrirex.rescue.manager
         }
         public List<StepTipsResponseModel> GetStepTips()
         {
-            // The cast to object selects the proxy overload taking object rather than the one
-            // taking a dictionary.
-            return WebServiceProxy.SingleInstance.GetStepTips((object)null);
+            return WebServiceProxy.SingleInstance.GetStepTips(null);
         }
         public List<StepTipsResponseModel> GetStepTips(string tipskey)
         {
