@@ -18,7 +18,7 @@ namespace evritra.mivenor.service.evrirex.rescue.Business
         /// Set by Dispose and read unsynchronised by both reader threads; they stop on their next
         /// loop check.
         /// </summary>
-        private bool isDisposabled;
+        private bool isDisposed;
 
         #region Process
         /// <summary>
@@ -197,7 +197,7 @@ namespace evritra.mivenor.service.evrirex.rescue.Business
 
         public void Dispose()
         {
-            isDisposabled = true;
+            isDisposed = true;
             if (m_process != null)
             {
                 m_process.Exited -= new EventHandler(m_process_Exited);
@@ -212,7 +212,7 @@ namespace evritra.mivenor.service.evrirex.rescue.Business
         /// </summary>
         private void OutputReaderHandler(object o)
         {
-            while (!isDisposabled)
+            while (!isDisposed)
             {
                 try
                 {
@@ -249,7 +249,7 @@ namespace evritra.mivenor.service.evrirex.rescue.Business
         {
             // Like the output reader, exceptions from a read after the reader was nulled are
             // swallowed so the thread keeps running.
-            while (!isDisposabled)
+            while (!isDisposed)
             {
                 try
                 {

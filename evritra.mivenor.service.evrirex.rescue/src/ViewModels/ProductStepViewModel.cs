@@ -110,7 +110,7 @@ namespace evritra.mivenor.service.evrirex.rescue.ViewModels
             IsEditable = true;
         }
 
-        public void LoadatasAsync(string category, string brand, string modelname)
+        public void LoadDatasAsync(string category, string brand, string modelname)
         {
             lock (this)
             {

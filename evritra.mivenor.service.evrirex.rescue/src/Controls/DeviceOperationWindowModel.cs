@@ -36,7 +36,7 @@ namespace evritra.mivenor.service.evrirex.rescue.Controls
         /// <summary>
         /// Starts from defaultOKWindowTemplate, so a style not listed below keeps that template.
         /// </summary>
-        public DeviceOperationWindowModel InitializeMaualOKWindow(ButtonStyle buttonStyle)
+        public DeviceOperationWindowModel InitializeManualOKWindow(ButtonStyle buttonStyle)
         {
             ControlTemplate template = ComponentResources.SingleInstance.GetResource("defaultOKWindowTemplate") as ControlTemplate;
             switch (buttonStyle)
@@ -63,7 +63,7 @@ namespace evritra.mivenor.service.evrirex.rescue.Controls
         /// Always uses the auto-OK Ex template with the close-image cancel button; the overload's
         /// AutoCloseStyle case uses the non-Ex template instead.
         /// </summary>
-        public DeviceOperationWindowModel InitializeMaualOKWindow()
+        public DeviceOperationWindowModel InitializeManualOKWindow()
         {
             ControlTemplate template = RescueComponentResources.SingleInstance.GetResource("defaultDeviceOperationAutoOKWindowTemplateEx") as ControlTemplate;
             OKCancelViewModel okCancelView = base.ViewModel as OKCancelViewModel;
@@ -75,7 +75,7 @@ namespace evritra.mivenor.service.evrirex.rescue.Controls
         /// <summary>
         /// Changes only the template; the ViewModel's brushes are left as they are.
         /// </summary>
-        public DeviceOperationWindowModel InitializeMaualOKWindowEx()
+        public DeviceOperationWindowModel InitializeManualOKWindowEx()
         {
             ControlTemplate template = ComponentResources.SingleInstance.GetResource("defaultOKWindowTemplateEx") as ControlTemplate;
 

@@ -41,7 +41,7 @@ namespace evritra.mivenor.service.evrirex.rescue.ViewModels
 
         public RescueStepViewModel()
         {
-            TipsLinkClickCommand = new ReplayCommand(TipsLinkClickCommandhandler);
+            TipsLinkClickCommand = new ReplayCommand(TipsLinkClickCommandHandler);
         }
 
         public event EventHandler<ConditionMatchedEventArgs> ConditionMatched;
@@ -175,7 +175,7 @@ namespace evritra.mivenor.service.evrirex.rescue.ViewModels
         /// <summary>The step before this one has matched; e carries its choice.</summary>
         protected virtual void PrevStepMatchedHandler(object sender, ConditionMatchedEventArgs e) { }
 
-        public virtual void TipsLinkClickCommandhandler(object data) { }
+        public virtual void TipsLinkClickCommandHandler(object data) { }
 
         public virtual void Reset() { }
 

@@ -51,7 +51,7 @@ namespace evritra.mivenor.service.evrirex.rescue.Business
         /// </summary>
         public void Stop()
         {
-            CommonClr.KillTargetPrcoess("qdowloader");
+            CommonClr.KillTargetProcess("qdowloader");
             CommonClr.HoldFile(false, mbnPath);
             m_adaper.Stop();
         }

@@ -280,7 +280,7 @@ namespace evritra.mivenor.service.evrirex.rescue.ViewModels
         /// Matching is a case-insensitive substring test, so "12-phone" matches the ItemKey
         /// "12-key-phone" only when the text is contiguous in it.
         /// </summary>
-        private void SetDefaultBrandCategory(string brandCategrory)
+        private void SetDefaultBrandCategory(string brandCategory)
         {
             Task.Factory.StartNew(() =>
             {
@@ -294,9 +294,9 @@ namespace evritra.mivenor.service.evrirex.rescue.ViewModels
                 }
                 HostProxy.CurrentDispatcher.Invoke(() =>
                 {
-                    if (!string.IsNullOrEmpty(brandCategrory))
+                    if (!string.IsNullOrEmpty(brandCategory))
                     {
-                        SelectedItemCategoryCombo = FlashCategorys.FirstOrDefault((n) => n.ItemKey.ToString().ToLowerInvariant().Contains(brandCategrory.ToLowerInvariant()));
+                        SelectedItemCategoryCombo = FlashCategorys.FirstOrDefault((n) => n.ItemKey.ToString().ToLowerInvariant().Contains(brandCategory.ToLowerInvariant()));
                     }
                     else
                     {

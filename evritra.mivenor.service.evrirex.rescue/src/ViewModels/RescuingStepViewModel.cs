@@ -48,7 +48,7 @@ namespace evritra.mivenor.service.evrirex.rescue.ViewModels
         private string warnText;
         private Timer timer;
         protected string currentModelName;
-        protected string currnetImei = null;
+        protected string currentImei = null;
         private RescueStatus _rescueStatus;
         private double _progressBarValue;
         public TimeSpan _UsedTimespane;
@@ -253,7 +253,7 @@ namespace evritra.mivenor.service.evrirex.rescue.ViewModels
                     currentModelName = _hostStep.ResourceParams.GetParameter("modelName");
                     // Per-run state is reset here, before the runner starts. This keeps IMEI,
                     // progress flags and queued messages from a previous run out of this one.
-                    currnetImei = null;
+                    currentImei = null;
                     FlashContext.SingleInstance.IsExecuteRescueWork = true;
                     _RescueFinished = false;
                     _ExistsCountryCodeSetting = false;
@@ -339,7 +339,7 @@ namespace evritra.mivenor.service.evrirex.rescue.ViewModels
             // Both "modelname" and "imei" keys must be present. The indexer throws if either is
             // missing.
             string newmodelName = dic["modelname"];
-            currnetImei = dic["imei"];
+            currentImei = dic["imei"];
             var itemViewModel = _hostStep.DeviceModelStepViewModel.Content as ListBoxItemViewModel;
             // An empty detected name, or one equal to the model already chosen, lets the run
             // continue unchanged.
@@ -437,7 +437,7 @@ namespace evritra.mivenor.service.evrirex.rescue.ViewModels
             // reported by the device during this run used.
             if (string.IsNullOrEmpty(extraData.IMEI))
             {
-                extraData.IMEI = currnetImei;
+                extraData.IMEI = currentImei;
             }
             var Id = WebServiceProxy.SingleInstance.SyncRescueFlashInfo(extraData);
             if (!success)

@@ -95,7 +95,7 @@ namespace evritra.mivenor.service.evrirex.rescue.Controls
         /// 0 slides the bar under the second tab and fades the list out and the local panel in. 1
         /// does the reverse.
         /// </summary>
-        private void ExetuceRactAnimation(int ExeFlag)
+        private void ExecuteRectAnimation(int ExeFlag)
         {
             DoubleAnimation animationY1 = null;
             DoubleAnimation animationOpacity1 = null;
@@ -165,7 +165,7 @@ namespace evritra.mivenor.service.evrirex.rescue.Controls
                 // Hidden before the animation so the file box cannot cover the list while it fades
                 // back in.
                 LoaclChoosePanel.Visibility = Visibility.Collapsed;
-                ExetuceRactAnimation(1);
+                ExecuteRectAnimation(1);
                 content.CurrentRomChooseType = RomChooseType.RomList;
                 List<TextBlockEx_TabControlItem> lists = TabControlItemLists.FindAll((f) => f.IsItemChoosen == true);
                 if (lists != null && lists.Count > 0)
@@ -180,7 +180,7 @@ namespace evritra.mivenor.service.evrirex.rescue.Controls
             else if (txb.Name == "HeadTitele2")
             {
                 txbOther = HeadTitele1;
-                ExetuceRactAnimation(0);
+                ExecuteRectAnimation(0);
                 // The panel starts at opacity 0, so it can be made visible without a flash; the
                 // fade shows it.
                 LoaclChoosePanel.Visibility = Visibility.Visible;
@@ -203,7 +203,7 @@ namespace evritra.mivenor.service.evrirex.rescue.Controls
             txb.Background = new SolidColorBrush(Colors.Transparent);
         }
         private List<TextBlockEx_TabControlItem> TabControlItemLists = new List<TextBlockEx_TabControlItem>();
-        private double HeadTitleMarginLenth = 30;
+        private double HeadTitleMarginLength = 30;
         /// <summary>
         /// Cancelling the dialog still reports LocalRom, with an empty path, and raises the change
         /// event.

@@ -27,7 +27,7 @@ namespace evritra.mivenor.service.evrirex.rescue.Controls
         /// Closing the popup also runs its Closed handler, so the model name is validated again and
         /// ComboxContentChanged fires.
         /// </summary>
-        public void HidenPopu()
+        public void HidePopup()
         {
             popUp.IsOpen = false;
         }
@@ -54,7 +54,7 @@ namespace evritra.mivenor.service.evrirex.rescue.Controls
             set
             {
                 isPassValidate =  value;
-                ExceuteAnimationbyPass();
+                ExecuteAnimationByPass();
                 if (ValidateChangeEvent != null)
                 {
                     ValidateChangeEvent(IsPassValidate, null);
@@ -106,10 +106,10 @@ namespace evritra.mivenor.service.evrirex.rescue.Controls
             imageSearch = TextBoxTarget.Template.FindName("PART_image", this.TextBoxTarget) as Image;
             if (imageSearch != null)
             {
-                Binding bindingVisiable = new Binding();
-                bindingVisiable.Source = this;
-                bindingVisiable.Path = new PropertyPath("ImageVisibility");
-                imageSearch.SetBinding(Image.VisibilityProperty, bindingVisiable);
+                Binding bindingVisible = new Binding();
+                bindingVisible.Source = this;
+                bindingVisible.Path = new PropertyPath("ImageVisibility");
+                imageSearch.SetBinding(Image.VisibilityProperty, bindingVisible);
             }
 
             // The placeholder text depends on the input mode and shows only while the box is
@@ -163,23 +163,23 @@ namespace evritra.mivenor.service.evrirex.rescue.Controls
                 // start another lookup and reopen the popup.
                 if (IsContentSelected)
                     return;
-                var clnnotback = new BackgroundWorker();
+                var lookupWorker = new BackgroundWorker();
                 if (this.TextBlockExInputType == TextBlockExType.ComboxType)
                 {
                     // The indicator shows while any lookup is running; each start is paired with
                     // its completion.
                     runningLookups++;
                     ShowLoading();
-                    clnnotback.DoWork += (s, e1) =>
+                    lookupWorker.DoWork += (s, e1) =>
                     {
                         QueryAndSetItems();
                     };
-                    clnnotback.RunWorkerCompleted += (s, e1) =>
+                    lookupWorker.RunWorkerCompleted += (s, e1) =>
                     {
                         runningLookups--;
                         ShowLoading();
                     };
-                    clnnotback.RunWorkerAsync();
+                    lookupWorker.RunWorkerAsync();
                 }
                 else if (this.TextBlockExInputType == TextBlockExType.NumberEdit)
                 {
@@ -294,7 +294,7 @@ namespace evritra.mivenor.service.evrirex.rescue.Controls
 
         private bool IsContentSelected = false;
 
-        void ExceuteAnimationbyPass()
+        void ExecuteAnimationByPass()
         {
             // On a pass the mark fades in over 0.3 s while its width grows to 45, then settles
             // back to the XAML width of 31 at 0.7 s.

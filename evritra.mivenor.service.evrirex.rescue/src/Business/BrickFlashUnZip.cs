@@ -3,6 +3,7 @@ using evritra.mivenor.service.common.utilities;
 using evritra.mivenor.service.evrirex.rescue.common;
 using evritra.mivenor.service.evrirex.rescue.Entity;
 using evritra.mivenor.service.evrirex.rescue.Unity;
+using evritra.mivenor.service.evrirex.rescue.Unity.Process;
 using System;
 using System.Diagnostics;
 using System.IO;

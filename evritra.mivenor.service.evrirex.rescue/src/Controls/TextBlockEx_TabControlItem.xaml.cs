@@ -36,14 +36,14 @@ namespace evritra.mivenor.service.evrirex.rescue.Controls
         /// <summary>
         /// 构造方法
         /// </summary>
-        /// <param name="strTitel_Up">第一列展示的标题</param>
+        /// <param name="strTitle_Up">第一列展示的标题</param>
         /// <param name="strTitle_Bottom">第二列展示的标题</param>
         /// <param name="itemObject">对象内容</param>
-        public TextBlockEx_TabControlItem(string strTitel_Up, string strTitle_Bottom, RomEntity itemObject)
+        public TextBlockEx_TabControlItem(string strTitle_Up, string strTitle_Bottom, RomEntity itemObject)
         {
             InitializeComponent();
-            InitializeReource();
-            StrTitle_Up = strTitel_Up;
+            InitializeResource();
+            StrTitle_Up = strTitle_Up;
             StrTitle_Bottom = SubTitleString(strTitle_Bottom);
             ItemContent = itemObject;
         }
@@ -72,7 +72,7 @@ namespace evritra.mivenor.service.evrirex.rescue.Controls
             return strTitle;
         }
 
-        private void InitializeReource()
+        private void InitializeResource()
         {
             MainBorder.MouseUp += MainBorder_MouseUp;
             MainBorder.MouseDown += MainBorder_MouseDown;

@@ -13,7 +13,7 @@ namespace evritra.mivenor.service.evrirex.rescue
 {
     public class Plugin : PluginBase
     {
-        public static System.Windows.Threading.Dispatcher MainDispathcer { get; private set; }
+        public static System.Windows.Threading.Dispatcher MainDispatcher { get; private set; }
         public static readonly string Category = "evrirex-plugin-Flash-Rescue";
 
         public static GoogleAnalytics.Tracker Tracker
@@ -40,9 +40,9 @@ namespace evritra.mivenor.service.evrirex.rescue
 
         public override FrameworkElement CreateControl()
         {
-            // Captures the dispatcher of the thread that builds the view; MainDispathcer stays
+            // Captures the dispatcher of the thread that builds the view; MainDispatcher stays
             // null until CreateControl has run.
-            MainDispathcer = System.Windows.Threading.Dispatcher.CurrentDispatcher;
+            MainDispatcher = System.Windows.Threading.Dispatcher.CurrentDispatcher;
             m_BrickFlashFrame = new MainView { DataContext = new MainViewModel() };
             return m_BrickFlashFrame;
         }

@@ -91,7 +91,7 @@ namespace evritra.mivenor.service.evrirex.rescue.ViewModels
             }));
             this.BaseResourceParams.AddParameter("brandValue", platForm);
             this.BaseResourceParams.AddParameter("category", category);
-            this.ProductStepViewModel.LoadatasAsync(category, platForm, modelName);
+            this.ProductStepViewModel.LoadDatasAsync(category, platForm, modelName);
 
         }
 
@@ -113,7 +113,7 @@ namespace evritra.mivenor.service.evrirex.rescue.ViewModels
             private set;
         }
 
-        #region Properties Stpes
+        #region Properties Steps
         public ModelNameStepViewModel DeviceModelStepViewModel
         {
             get;

@@ -72,7 +72,7 @@ namespace evritra.mivenor.service.evrirex.rescue.ViewModels
                 BottomMouseOverBackgroundBrush = new ImageBrush(evritra.themes.generic.ComponentResources.SingleInstance.GetResource("drawingImage_downloadBottomMouseOver") as ImageSource) { Stretch = Stretch.None },
                 BottomDisabledBackgroundBrush = new ImageBrush(evritra.themes.generic.ComponentResources.SingleInstance.GetResource("drawingImage_downloadDisableBottomNormal") as ImageSource) { Stretch = Stretch.None }
             };
-            DownloadCommand = new RelayCommand(DownloadCommandHanlder);
+            DownloadCommand = new RelayCommand(DownloadCommandHandler);
             // This handler is attached on every call and never detached, so Initialize must run
             // only once per instance or unzip failures are handled twice.
             FlashContext.SingleInstance.DownloadManager.DownloadStatusChanged += DownloadManager_DownloadStatusChanged;
@@ -170,7 +170,7 @@ namespace evritra.mivenor.service.evrirex.rescue.ViewModels
 
         #region Event Handlers
 
-        private void DownloadButtonClickCommandHandler(object prameter)
+        private void DownloadButtonClickCommandHandler(object parameter)
         {
             if (Resources == null)
                 return;
@@ -562,7 +562,7 @@ namespace evritra.mivenor.service.evrirex.rescue.ViewModels
             get;
             private set;
         }
-        private void DownloadCommandHanlder()
+        private void DownloadCommandHandler()
         {
             DownloadButtonClickCommandHandler(null);
         }

@@ -96,23 +96,21 @@ namespace evritra.mivenor.service.evrirex.rescue.Business
                     {
                         // The service may return several tips; only the one whose TipsKey equals
                         // the requested key is used.
-                        StepTipsResponseModel item1 = contents.Where(m => key.Equals(m.TipsKey)).FirstOrDefault();
-                        if (item1 != null && !String.IsNullOrEmpty(item1.TipsContent))
+                        StepTipsResponseModel tip = contents.Where(m => key.Equals(m.TipsKey)).FirstOrDefault();
+                        if (tip != null && !String.IsNullOrEmpty(tip.TipsContent))
                         {
                             try
                             {
-                                var base64Formatter = item1.TipsContent;
-                                var formatter = GlobalFun.DecodeBase64(base64Formatter);
                                 // The fetched model is decoded in place and that same instance is
                                 // cached, so the cache holds decoded text and is never decoded
                                 // twice.
-                                item1.TipsContent = formatter;
-                                targetContent = item1;
+                                tip.TipsContent = GlobalFun.DecodeBase64(tip.TipsContent);
+                                targetContent = tip;
                                 Cached.AddOrUpdateResource(itemKey, targetContent);
                             }
                             catch (Exception ex)
                             {
-                                LogHelper.LogInstance.Error(string.Format("Convert tip content to xaml instance throw excpetion:{0}{1}{2}", item1.TipsContent,Environment.NewLine, ex.ToString()));
+                                LogHelper.LogInstance.Error(string.Format("Convert tip content to xaml instance throw excpetion:{0}{1}{2}", tip.TipsContent,Environment.NewLine, ex.ToString()));
                             }
                         }
                     }

@@ -89,9 +89,9 @@ namespace evritra.mivenor.service.evrirex.rescue.ViewModels
             }
         }
 
-        public override void TipsLinkClickCommandhandler(object data)
+        public override void TipsLinkClickCommandHandler(object data)
         {
-            base.TipsLinkClickCommandhandler(data);
+            base.TipsLinkClickCommandHandler(data);
 
             GlobalFun.OpenUrlByBrowser(string.Empty);
         }

@@ -29,11 +29,11 @@ namespace evritra.mivenor.service.evrirex.rescue.Controls
         public StepItemModelType stepItemModelType { get => _stepItemModelType; set => _stepItemModelType = value; }
         #region 动画
         /// <summary>
-        /// Durations are in seconds. BorderAnimationDurion times the box bar and
-        /// RectAnimationDurion the line bar.
+        /// Durations are in seconds. BorderAnimationDuration times the box bar and
+        /// RectAnimationDuration the line bar.
         /// </summary>
-        private double BorderAnimationDurion = 0.4;
-        private double RectAnimationDurion = 0.3;
+        private double BorderAnimationDuration = 0.4;
+        private double RectAnimationDuration = 0.3;
         public BrickFlashStepModel()
         {
             InitializeComponent();
@@ -76,7 +76,7 @@ namespace evritra.mivenor.service.evrirex.rescue.Controls
                 {
                     case StepItemModelType.NextStep:
                         BorderAnimationChoose.HorizontalAlignment = HorizontalAlignment.Left;                        
-                        animationWidthDouble = new DoubleAnimation(0, UCCustomWidth, new Duration(TimeSpan.FromSeconds(BorderAnimationDurion)));
+                        animationWidthDouble = new DoubleAnimation(0, UCCustomWidth, new Duration(TimeSpan.FromSeconds(BorderAnimationDuration)));
                         Storyboard.SetTarget(animationWidthDouble, BorderAnimationChoose);
                         Storyboard.SetTargetProperty(animationWidthDouble, new PropertyPath(WidthProperty));
                         break;
@@ -84,14 +84,14 @@ namespace evritra.mivenor.service.evrirex.rescue.Controls
                         // Anchoring right makes the bar grow from the right edge, the opposite of
                         // NextStep.
                         BorderAnimationChoose.HorizontalAlignment = HorizontalAlignment.Right;
-                        animationLineWidthDouble = new DoubleAnimation(0, UCCustomLineWidth, new Duration(TimeSpan.FromSeconds(RectAnimationDurion)));
+                        animationLineWidthDouble = new DoubleAnimation(0, UCCustomLineWidth, new Duration(TimeSpan.FromSeconds(RectAnimationDuration)));
                         Storyboard.SetTarget(animationLineWidthDouble, RectangleAnimationChoose);
                         Storyboard.SetTargetProperty(animationLineWidthDouble, new PropertyPath(WidthProperty));
                         
-                        animationWidthDouble = new DoubleAnimation(0, UCCustomWidth, new Duration(TimeSpan.FromSeconds(BorderAnimationDurion)));
+                        animationWidthDouble = new DoubleAnimation(0, UCCustomWidth, new Duration(TimeSpan.FromSeconds(BorderAnimationDuration)));
                         // The box bar waits for the line bar to finish. It starts at 0.3 s and
                         // ends at 0.7 s.
-                        animationWidthDouble.BeginTime = TimeSpan.FromSeconds(RectAnimationDurion);
+                        animationWidthDouble.BeginTime = TimeSpan.FromSeconds(RectAnimationDuration);
                         Storyboard.SetTarget(animationWidthDouble, BorderAnimationChoose);
                         Storyboard.SetTargetProperty(animationWidthDouble, new PropertyPath(WidthProperty));
                         break;
@@ -109,14 +109,14 @@ namespace evritra.mivenor.service.evrirex.rescue.Controls
                         BorderShow.Background = BorderNotChooseBg;
                         TextblockShow.Foreground = TextBlockNotChooseBg;
                         BorderAnimationChoose.HorizontalAlignment = HorizontalAlignment.Right;
-                        animationWidthDouble = new DoubleAnimation(UCCustomWidth, 0, new Duration(TimeSpan.FromSeconds(BorderAnimationDurion)));
+                        animationWidthDouble = new DoubleAnimation(UCCustomWidth, 0, new Duration(TimeSpan.FromSeconds(BorderAnimationDuration)));
                         Storyboard.SetTarget(animationWidthDouble, BorderAnimationChoose);
                         Storyboard.SetTargetProperty(animationWidthDouble, new PropertyPath(WidthProperty));
                         
-                        animationLineWidthDouble = new DoubleAnimation(UCCustomLineWidth, 0, new Duration(TimeSpan.FromSeconds(RectAnimationDurion)));
+                        animationLineWidthDouble = new DoubleAnimation(UCCustomLineWidth, 0, new Duration(TimeSpan.FromSeconds(RectAnimationDuration)));
                         // The line bar starts shrinking only once the box bar has gone, at 0.4 s,
                         // so the step clears over 0.7 s in all.
-                        animationLineWidthDouble.BeginTime = TimeSpan.FromSeconds(BorderAnimationDurion);
+                        animationLineWidthDouble.BeginTime = TimeSpan.FromSeconds(BorderAnimationDuration);
                         Storyboard.SetTarget(animationLineWidthDouble, RectangleAnimationChoose);
                         Storyboard.SetTargetProperty(animationLineWidthDouble, new PropertyPath(WidthProperty));
                         break;
@@ -124,7 +124,7 @@ namespace evritra.mivenor.service.evrirex.rescue.Controls
                         BorderShow.Background = BorderNotChooseBg;
                         TextblockShow.Foreground = TextBlockNotChooseBg;
                         BorderAnimationChoose.HorizontalAlignment = HorizontalAlignment.Right;
-                        animationWidthDouble = new DoubleAnimation(UCCustomWidth, 0, new Duration(TimeSpan.FromSeconds(BorderAnimationDurion)));
+                        animationWidthDouble = new DoubleAnimation(UCCustomWidth, 0, new Duration(TimeSpan.FromSeconds(BorderAnimationDuration)));
                         Storyboard.SetTarget(animationWidthDouble, BorderAnimationChoose);
                         Storyboard.SetTargetProperty(animationWidthDouble, new PropertyPath(WidthProperty));
                         break;

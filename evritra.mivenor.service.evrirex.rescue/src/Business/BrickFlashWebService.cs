@@ -1,5 +1,6 @@
 using evritra.mivenor.service.evrirex.rescue.Entity;
 using evritra.mivenor.service.evrirex.rescue.Unity;
+using evritra.mivenor.service.evrirex.rescue.Unity.Process;
 using System;
 using System.Collections.Generic;
 

@@ -36,7 +36,7 @@ namespace evritra.mivenor.service.evrirex.rescue.Unity
         }
         public string FlashFileFullPath { get; set; }
 
-        public static bool KillTargetPrcoess(string strProcessName)
+        public static bool KillTargetProcess(string strProcessName)
         {
             try
             {
