@@ -49,14 +49,14 @@ namespace evritra.mivenor.service.evrirex.phoneManager.OneKeyClone.View
 
             story.Children.Add(doublePathBarAnimation2);
 
-            DoubleAnimation aa = new DoubleAnimation();
-            aa.From = 0;
-            aa.To = 360;
-            aa.Duration = new Duration(TimeSpan.FromSeconds(0.5));
-            aa.RepeatBehavior = RepeatBehavior.Forever;
-            Storyboard.SetTargetName(aa, "rotate");
-            Storyboard.SetTargetProperty(aa, new PropertyPath(RotateTransform.AngleProperty));
-            story.Children.Add(aa);
+            DoubleAnimation rotateAnimation = new DoubleAnimation();
+            rotateAnimation.From = 0;
+            rotateAnimation.To = 360;
+            rotateAnimation.Duration = new Duration(TimeSpan.FromSeconds(0.5));
+            rotateAnimation.RepeatBehavior = RepeatBehavior.Forever;
+            Storyboard.SetTargetName(rotateAnimation, "rotate");
+            Storyboard.SetTargetProperty(rotateAnimation, new PropertyPath(RotateTransform.AngleProperty));
+            story.Children.Add(rotateAnimation);
 
             image.Visibility = Visibility.Visible;
             story.Begin(this, true);

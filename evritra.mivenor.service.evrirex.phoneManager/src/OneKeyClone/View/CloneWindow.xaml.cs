@@ -25,7 +25,7 @@ namespace evritra.mivenor.service.evrirex.phoneManager.OneKeyClone.View
         {
             this.ViewModel = new CloneMgrViewModelEx();
             this.ViewModel.Init(this);
-            (this as DependencyObject).SetValue(DataContextProperty, this.ViewModel);
+            this.SetValue(DataContextProperty, this.ViewModel);
         }
 
         public CloneMgrViewModelEx ViewModel { get; set; }

@@ -17,7 +17,7 @@ namespace evritra.mivenor.service.evrirex.phoneManager.OneKeyClone.View
             this.CommandBindings.Add(new CommandBinding(CloseCmd, (object sender,ExecutedRoutedEventArgs e)=>{
                 this.Close();
             }));
-            (this as DependencyObject).SetValue(MessageBoxEx.DataContextProperty, this); 
+            this.SetValue(MessageBoxEx.DataContextProperty, this); 
         }
 
         private void OnCancel(object sender, RoutedEventArgs e)
