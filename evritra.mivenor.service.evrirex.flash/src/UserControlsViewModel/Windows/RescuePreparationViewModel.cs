@@ -41,9 +41,9 @@ namespace evritra.mivenor.service.evrirex.flash.UserControlsViewModel.Windows
 
         public RescuePreparationViewModel()
         {
-            this.CloseCommand = new ReplayCommand(new Action<object>(this.CloseCommandHandler));
-            this.OkCommand = new ReplayCommand(new Action<object>(this.OKCommandHandler));
-            this.SelectionChangedCommand = new ReplayCommand(new Action<object>(this.SelectionChangedCommandHandler));
+            this.CloseCommand = new ReplayCommand(this.CloseCommandHandler);
+            this.OkCommand = new ReplayCommand(this.OKCommandHandler);
+            this.SelectionChangedCommand = new ReplayCommand(this.SelectionChangedCommandHandler);
             Dictionary<int, object> tabs = new Dictionary<int, object>();
             tabs.Add(0, Application.Current.Resources["rescue0010"]);
             tabs.Add(1, Application.Current.Resources["rescue0011"]);
@@ -94,15 +94,15 @@ namespace evritra.mivenor.service.evrirex.flash.UserControlsViewModel.Windows
             {
                 try
                 {
-                    var retJsonStr = _service.Request(StaticResource.WebAPI.RESUCE_CHECK_SUPPORT_FASTBOOT_MODE, null);
+                    var answer = _service.Request(StaticResource.WebAPI.RESUCE_CHECK_SUPPORT_FASTBOOT_MODE, null);
 
-                    List<FastbootModeMaketName> FastbootModeMaketNames = JsonHelper.DeserializeJson2List<FastbootModeMaketName>(retJsonStr == null ? null : retJsonStr.ToString());
+                    List<FastbootModeMaketName> fastbootModeMarketNames = JsonHelper.DeserializeJson2List<FastbootModeMaketName>(answer == null ? null : answer.ToString());
 
-                    if (FastbootModeMaketNames != null && FastbootModeMaketNames.Count > 0)
+                    if (fastbootModeMarketNames != null && fastbootModeMarketNames.Count > 0)
                     {
                         HostProxy.CurrentDispatcher.Invoke(() =>
                         {
-                            Datas = new ObservableCollection<FastbootModeMaketName>(FastbootModeMaketNames);
+                            Datas = new ObservableCollection<FastbootModeMaketName>(fastbootModeMarketNames);
                         });
                     }
                 }
