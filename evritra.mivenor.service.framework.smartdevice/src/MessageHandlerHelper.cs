@@ -65,9 +65,8 @@ namespace evritra.mivenor.service.framework.smartdevice
         {
             lock (_lock)
             {
-                foreach (KeyValuePair<string, IMessageHandler> observerValuePar in _observers)
+                foreach (KeyValuePair<string, IMessageHandler> observer in _observers)
                 {
-                    var observer = observerValuePar;
                     Task.Factory.StartNew(() => { observer.Value.Do(tag, content); });
                 }
             }
