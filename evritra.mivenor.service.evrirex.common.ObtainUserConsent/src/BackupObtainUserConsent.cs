@@ -168,9 +168,7 @@ namespace evritra.mivenor.service.evrirex.common.ObtainUserConsent
                 {
                     var seq = seqGen.New();
 
-                    var msgRW = tcpAndroidDevice.MessageManager.CreateMessageReaderAndWriter();
-
-                    using (msgRW)
+                    using (var msgRW = tcpAndroidDevice.MessageManager.CreateMessageReaderAndWriter())
                     {
                         if (ct.IsCancellationRequested)
                         {
