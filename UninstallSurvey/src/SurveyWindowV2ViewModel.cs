@@ -276,19 +276,19 @@ namespace UninstallSurvey
 
         public SurveyWindowV2ViewModel()
         {
-            FirstQuestionCommand = new ReplayCommand(_FirstQuestionCommand);
-            GrandsonQuestionCommand = new ReplayCommand(_GrandsonQuestionCommand);
-            BtnSubmitCommand = new ReplayCommand(_BtnSubmitCommand);
+            FirstQuestionCommand = new ReplayCommand(FirstQuestionCommandHandler);
+            GrandsonQuestionCommand = new ReplayCommand(GrandsonQuestionCommandHandler);
+            BtnSubmitCommand = new ReplayCommand(BtnSubmitCommandHandler);
         }
 
-        private void _FirstQuestionCommand(object parameter)
+        private void FirstQuestionCommandHandler(object parameter)
         {
             // Convert.ToBoolean accepts a bool or "True"/"False" text and turns null into false.
             // Other text throws.
             bool isShow = Convert.ToBoolean(parameter);
             FirstQuestionVisibility = isShow ? Visibility.Visible : Visibility.Collapsed;
         }
-        private void _GrandsonQuestionCommand(object parameter)
+        private void GrandsonQuestionCommandHandler(object parameter)
         {
             bool isShow = Convert.ToBoolean(parameter);
             GrandsonQuestionVisibility = isShow ? Visibility.Visible : Visibility.Collapsed;
@@ -299,7 +299,7 @@ namespace UninstallSurvey
         /// message is shown at a time. ComplexItem, its ItemFirstChild and ItemLastChild, ItemList
         /// and LastQuestionItem must all be set before this runs.
         /// </summary>
-        private void _BtnSubmitCommand(object parameter)
+        private void BtnSubmitCommandHandler(object parameter)
         {
             string ids = string.Empty;
             // Clears the previous message so a corrected retry doesn't keep showing an old error.

@@ -33,20 +33,20 @@ namespace UninstallSurvey
 
             SurveyWindowV2ViewModel _oldVMData = LoadData(_data);
 
-            Dispatcher.Invoke(new Action(() => {
+            Dispatcher.Invoke(() => {
                 DataContext = _oldVMData;
-            }));
+            });
 
             Task.Factory.StartNew(() => {
                 SurveyResponseModel response = CommonBLL.Instance.GetAllQuestions();
 
                 SurveyWindowV2ViewModel _newVMData = LoadData(response);
 
-                ConvertOldData(ref _newVMData, _oldVMData);
+                ConvertOldData(_newVMData, _oldVMData);
 
-                Dispatcher.Invoke(new Action(() => {
+                Dispatcher.Invoke(() => {
                     DataContext = _newVMData;
-                }));
+                });
             });
         }
 
@@ -117,9 +117,7 @@ namespace UninstallSurvey
                         }
                         else if (j == _subChild.Count - 1)
                         {
-                            ComplexItemChild _subLastChild = new ComplexItemChild(_subChild[j].id, _subChild[j].option);
-
-                            _complexItem.ItemLastChild = _subLastChild;
+                            _complexItem.ItemLastChild = new ComplexItemChild(_subChild[j].id, _subChild[j].option);
                         }
                         else
                         {
@@ -136,11 +134,9 @@ namespace UninstallSurvey
 
                 if (i == _options.Count - 1)
                 {
-                    QuestionItem _lastQuestionItem = new QuestionItem("TextBoxTemplate", _options[i].id, _options[i].option);
-
                     _vmData.TextBoxTips = _data.content.lables.anyComments;
 
-                    _vmData.LastQuestionItem = _lastQuestionItem;
+                    _vmData.LastQuestionItem = new QuestionItem("TextBoxTemplate", _options[i].id, _options[i].option);
                 }
                 else
                 {
@@ -155,7 +151,7 @@ namespace UninstallSurvey
             return _vmData;
         }
 
-        private void ConvertOldData(ref SurveyWindowV2ViewModel _newData, SurveyWindowV2ViewModel _oldData)
+        private void ConvertOldData(SurveyWindowV2ViewModel _newData, SurveyWindowV2ViewModel _oldData)
         {
             _newData.FirstQuestionVisibility = _oldData.FirstQuestionVisibility;
             _newData.GrandsonQuestionVisibility = _oldData.GrandsonQuestionVisibility;
@@ -208,9 +204,9 @@ namespace UninstallSurvey
 
         private void CloseClick(object sender, RoutedEventArgs e)
         {
-            Dispatcher.Invoke(new Action(() => {
+            Dispatcher.Invoke(() => {
                 Close();
-            }));
+            });
         }
 
         private void Border_MouseLeftButtonDown(object sender, MouseButtonEventArgs e)
@@ -238,7 +234,7 @@ namespace UninstallSurvey
             {
                 this.txtErrorVerifyIMEI.Visibility = Visibility.Hidden;
 
-                if (txtErrorVerifySN.Visibility == System.Windows.Visibility.Hidden)
+                if (txtErrorVerifySN.Visibility == Visibility.Hidden)
                 {
                     this.btnSubmit.IsEnabled = true;
                 }
@@ -258,7 +254,7 @@ namespace UninstallSurvey
             {
                 this.txtErrorVerifySN.Visibility = Visibility.Hidden;
 
-                if (txtErrorVerifyIMEI.Visibility == System.Windows.Visibility.Hidden)
+                if (txtErrorVerifyIMEI.Visibility == Visibility.Hidden)
                 {
                     this.btnSubmit.IsEnabled = true;
                 }
