@@ -31,8 +31,8 @@ namespace evritra.mivenor.service.evrirex.rescue.ViewModels
         {
             this.action = action;
             Devices = new ObservableCollection<DeviceModel>();
-            DetailCommand = new ReplayCommand(new Action<object>(DetailCommandHandler));
-            OKCommand = new ReplayCommand(new Action<object>(OKCommandHandler));
+            DetailCommand = new ReplayCommand(DetailCommandHandler);
+            OKCommand = new ReplayCommand(OKCommandHandler);
         }
 
         /// <summary>
@@ -45,8 +45,8 @@ namespace evritra.mivenor.service.evrirex.rescue.ViewModels
             _window = window;
             _mainViewModel = mainViewModel;
             Devices = new ObservableCollection<DeviceModel>();
-            DetailCommand = new ReplayCommand(new Action<object>(DetailCommandHandler));
-            OKCommand = new ReplayCommand(new Action<object>(OKCommandHandler));
+            DetailCommand = new ReplayCommand(DetailCommandHandler);
+            OKCommand = new ReplayCommand(OKCommandHandler);
         }
         public override void LoadData(object data)
         {

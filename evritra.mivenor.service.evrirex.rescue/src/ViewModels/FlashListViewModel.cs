@@ -21,8 +21,8 @@ namespace evritra.mivenor.service.evrirex.rescue.ViewModels
         public FlashListViewModel()
             : base()
         {
-            this.GoUpdateCommand = new ReplayCommand(new Action<object>(GoUpdateCommandHandler));
-            this.GoRescueCommand = new ReplayCommand(new Action<object>(GoRescueCommandHandler));
+            this.GoUpdateCommand = new ReplayCommand(GoUpdateCommandHandler);
+            this.GoRescueCommand = new ReplayCommand(GoRescueCommandHandler);
 
         }
 
